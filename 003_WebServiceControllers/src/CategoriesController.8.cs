@@ -1,0 +1,36 @@
+using System.Configuration;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using DataLayer;
+using Models;
+using WebService.Utils;
+using System.Web.UI;
+using System.Net.Http.Headers;
+using Models.Enums;
+
+namespace WebService.Controllers
+{
+    public partial class CategoriesController : BaseController<Category>
+    {
+        private string VocuherApiUrl = ConfigurationManager.AppSettings["VocuherApiUrl"].ToString();
+        private string TokenUserName = ConfigurationManager.AppSettings["TokenUserName"].ToString();
+        private string TokenPassword = ConfigurationManager.AppSettings["TokenPassword"].ToString();
+
+        /// <summary>
+        /// Gets IDs for specific variables.
+        /// </summary>
+        /// <param name="Name">Name of data to fetch.</param>
+        private static int GetIdforValues(string Name, string Key, int CustomerId)
+        {
+            int ReturnValue = 0;
+            ReturnValue = new Products().GetIdforValues(Name, Key, CustomerId);
+            return ReturnValue;
+        }
+        private static string GetCodeforValues(string Name, string Key)
+        {
+            string ReturnValue = "IN";
+            return ReturnValue;
+        }
+    }
+}
