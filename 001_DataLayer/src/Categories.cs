@@ -258,7 +258,7 @@ namespace DataLayer
         }
 
         public Category getCategory(int categoryID, string languageCode, bool translations, bool deleted, 
-            int? customerID, int? supplierID, bool productsWithoutWebshop, int? productsWithoutWebshopCustomerID, bool filterBatchProducts)
+            int? customerID, int? supplierID, bool productsWithoutWebshop, int? productsWithoutWebshopCustomerID = null, bool filterBatchProducts = false)
         {
             Category category;
             DataSet ds = new DataSet();

@@ -11,7 +11,7 @@ using CommonDLL;
 
 namespace DataLayer
 {
-    public class Orders : BaseClass
+    public partial class Orders : BaseClass
     {
         /// <summary>
         /// Builds one Order per row of the "Orders" table. Child tables are matched to it by

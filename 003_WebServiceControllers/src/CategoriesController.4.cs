@@ -1,7 +1,6 @@
 using ExcelDataReader;
 using log4net;
 using Models;
-using Models.Admin;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

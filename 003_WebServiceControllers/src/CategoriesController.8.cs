@@ -7,7 +7,6 @@ using Models;
 using WebService.Utils;
 using System.Web.UI;
 using System.Net.Http.Headers;
-using Models.Enums;
 
 namespace WebService.Controllers
 {

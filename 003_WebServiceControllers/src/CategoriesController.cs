@@ -17,7 +17,7 @@ namespace WebService.Controllers
     /// Category endpoints for the back office. ApplyPaging used by the paged actions comes from
     /// BaseController.
     /// </summary>
-    public class CategoriesController : BaseController<Category>
+    public partial class CategoriesController : BaseController<Category>
     {
         /// <summary>
         /// Return the categories

@@ -8,7 +8,6 @@ using System.Web.UI;
 using DataLayer;
 using Models;
 using WebService.Utils;
-using Models.Enums;
 
 namespace WebService.Controllers
 {

@@ -1,0 +1,1 @@
+<%@ Application Inherits="WebService.WebApiApplication" Language="C#" %>

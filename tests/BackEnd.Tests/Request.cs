@@ -1,0 +1,33 @@
+using System.IO;
+using System.Net.Http;
+using System.Web;
+using System.Web.Http;
+using System.Web.Http.Controllers;
+using System.Web.Http.Routing;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// Sets up a controller as a request to the given URL would: HttpContext.Current with the
+    /// query string, the request message and the route values.
+    /// </summary>
+    public static class Request
+    {
+        public static T For<T>(string url, object routeValues = null, string method = "GET") where T : ApiController, new()
+        {
+            var uri = new System.Uri("http://127.0.0.1:8080/" + url.TrimStart('/'));
+            HttpContext.Current = new HttpContext(new HttpRequest("", uri.GetLeftPart(System.UriPartial.Path), uri.Query.TrimStart('?')), new HttpResponse(new StringWriter()));
+            var values = new HttpRouteValueDictionary(routeValues ?? new { });
+            if (!values.ContainsKey("language_id")) values["language_id"] = "en";
+            var config = new HttpConfiguration();
+            var controller = new T
+            {
+                Configuration = config,
+                Request = new HttpRequestMessage(new HttpMethod(method), uri)
+            };
+            controller.Request.Properties[System.Web.Http.Hosting.HttpPropertyKeys.HttpConfigurationKey] = config;
+            controller.ControllerContext.RouteData = new HttpRouteData(new HttpRoute(), values);
+            return controller;
+        }
+    }
+}
