@@ -32,7 +32,7 @@ sealed class Session(TcpClient client, Settings settings)
         {
             while (io.ReadMessage(out byte type, out byte status) is { } msg)
             {
-                var w = new TdsWriter(); Console.Error.WriteLine($"DEBUG {DateTime.Now:HH:mm:ss.fff} msg type {type} status {status} len {msg.Length}");
+                var w = new TdsWriter();
                 int packetSize = 0;
                 switch (type)
                 {
@@ -43,7 +43,8 @@ sealed class Session(TcpClient client, Settings settings)
                     case 0x03:
                         if ((status & 0x18) != 0) // RESETCONNECTION / RESETCONNECTIONSKIPTRAN
                         {
-                            if (db?.State == ConnectionState.Open) db.ResetConnectionAsync().GetAwaiter().GetResult();
+                            try { if (db?.State == ConnectionState.Open) db.ResetConnectionAsync().GetAwaiter().GetResult(); }
+                            catch (Exception) { db.Dispose(); db = null; } // MariaDB went away: Db() reconnects
                             w.EnvChangeBytes(18, []);
                         }
                         if (type == 0x01) Batch(msg, w); else Rpc(msg, w);
@@ -245,7 +246,7 @@ sealed class Session(TcpClient client, Settings settings)
             {
                 var b = new byte[1];
                 if (!cancelled && sock.Available >= 8 && sock.Receive(b, 0, 1, SocketFlags.Peek) == 1 && b[0] == 0x06)
-                { cancelled = true; Console.Error.WriteLine("DEBUG attention -> cancel"); cmd.Cancel(); }
+                { cancelled = true; cmd.Cancel(); }
             }
             catch (Exception) { }
         }, null, 250, 250);

@@ -13,10 +13,16 @@ namespace BackEnd.Tests
     /// </summary>
     public static class Request
     {
+        // Creating an HttpContext makes Mono's System.Web swap in its web configuration system,
+        // which fails outside a web host; the client one (App.config) is put back after it.
+        static readonly System.Reflection.MethodInfo change = typeof(System.Configuration.ConfigurationManager).GetMethod("ChangeConfigurationSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        static readonly object original = typeof(System.Configuration.ConfigurationManager).GetProperty("ConfigurationSystem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
         public static T For<T>(string url, object routeValues = null, string method = "GET") where T : ApiController, new()
         {
             var uri = new System.Uri("http://127.0.0.1:8080/" + url.TrimStart('/'));
             HttpContext.Current = new HttpContext(new HttpRequest("", uri.GetLeftPart(System.UriPartial.Path), uri.Query.TrimStart('?')), new HttpResponse(new StringWriter()));
+            change.Invoke(null, new[] { original });
             var values = new HttpRouteValueDictionary(routeValues ?? new { });
             if (!values.ContainsKey("language_id")) values["language_id"] = "en";
             var config = new HttpConfiguration();
