@@ -5,6 +5,9 @@ using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Routing;
 
+// The configuration swap below is process-wide, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BackEnd.Tests
 {
     /// <summary>

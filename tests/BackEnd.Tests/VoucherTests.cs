@@ -21,16 +21,6 @@ namespace BackEnd.Tests
     // with, and the test polls the list action until the rows of this run are there (at most 30 s).
     public class VoucherTests
     {
-        // Mono's System.Web swaps ConfigurationManager's config system for its web one (which finds no
-        // settings outside a web host) when the first HttpContext is made: make one, then put the
-        // application one back. (Belongs in Request.For for every controller test.)
-        static VoucherTests()
-        {
-            new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(new StringWriter()));
-            typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null,
-                Activator.CreateInstance(typeof(ConfigurationManager).Assembly.GetType("System.Configuration.ClientConfigurationSystem"), true));
-        }
-
         sealed class Job : SynchronizationContext
         {
             public Exception Error;
