@@ -12,12 +12,14 @@ stop_one() {
   rm -f "$RUN/$1.pid"
 }
 
-wait_port() {
+# Waits for the stand-in's "listening on" line: a connection made while HttpListener starts can
+# crash it, so the port is not probed.
+wait_listening() {
   for _ in $(seq 1 300); do
-    (echo >"/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
+    grep -q "listening on" "$RUN/$1.log" 2>/dev/null && return 0
     sleep 0.1
   done
-  echo "nothing answers on port $1, see $RUN/$2.log" >&2; tail -20 "$RUN/$2.log" >&2; return 1
+  echo "$1 did not start, see $RUN/$1.log" >&2; tail -20 "$RUN/$1.log" >&2; return 1
 }
 
 if [ "${1:-start}" = stop ]; then
@@ -31,6 +33,6 @@ nohup dotnet "$ROOT/stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll" >"$RUN/sqls
 echo $! >"$RUN/sqlserver.pid"
 nohup dotnet "$ROOT/stubs/VoucherApi/bin/Debug/net10.0/VoucherApi.dll" >"$RUN/voucherapi.log" 2>&1 </dev/null &
 echo $! >"$RUN/voucherapi.pid"
-wait_port 14330 sqlserver
-wait_port 8093 voucherapi
+wait_listening sqlserver
+wait_listening voucherapi
 echo "services up: MariaDB 3307, SQL Server stand-in 14330, voucher stand-in 8093"
