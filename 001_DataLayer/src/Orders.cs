@@ -469,14 +469,6 @@ namespace DataLayer
                         // carry none.
                         o.OrderCurrentAmount = o.OrderCurrentAmount + o.Suborders.Sum(s => s.SuborderAmountWithTransportationCost);
                         o.OrderCurrentAmountWithVAT = o.OrderCurrentAmountWithVAT + o.Suborders.Sum(s => s.SuborderAmountWithTransportationCostAndVAT);
-                        if(o.AdjustedAmount != null && o.AdjustedAmount != 0){
-                            if(o.AdjustedAmount.Value > 0){
-                                o.OrderCurrentAmountWithVAT = o.OrderCurrentAmountWithVAT + o.AdjustedAmount;
-                            }
-                            if(o.AdjustedAmount.Value < 0){
-                                o.OrderCurrentAmountWithVAT = o.OrderCurrentAmountWithVAT + o.AdjustedAmount;
-                            }
-                        }
                         o.OrderCurrentAmountWithoutRejectedItems = o.OrderCurrentAmountWithoutRejectedItems + o.Suborders.Sum(s => s.SuborderAmountWithTransportationCost);
                         o.OrderCurrentAmountWithVATWithoutRejectedItems = o.OrderCurrentAmountWithVATWithoutRejectedItems + o.Suborders.Sum(s => s.SuborderAmountWithTransportationCostAndVAT);
                         // A suborder counts as internal stock only by its first item, so every

@@ -1,7 +1,7 @@
 // Stand-in for SQL Server, used here because no SQL Server can be had on this machine. It is a small
 // TDS (7.4) server that Mono's unchanged System.Data.SqlClient connects to (Encrypt=false), and it does
 // the real work by forwarding every request to the project's MariaDB (scripts/mariadb.sh) through
-// MySqlConnector. It implements only what the data layer uses (see /work/shared/DESIGN.md).
+// MySqlConnector. It implements only what the data layer uses.
 //
 // Build and run:  dotnet build stubs/SqlServer -o stubs/SqlServer/bin/out
 //                 dotnet stubs/SqlServer/bin/out/SqlServer.dll [key=value ...]
