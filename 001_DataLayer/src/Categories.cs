@@ -912,7 +912,7 @@ namespace DataLayer
                 foreach (DataRow item in ds.Tables["Category1Products"].Rows)
                 {
                     pp = new ProductPreview { ProductID = (int)item["ProductID"], ProductIdManual = item["ProductIdManual"].ToString(), Name=item["ProductName"].ToString(),
-                        ImageName=item["ImageName"].ToString(), ImageURL=ConfigurationManager.AppSettings["FilesURL40"] + "ProductImages/" + item["SupplierID"].ToString() + "/" + item["ProductIdManual"].ToString() + "/"+item["ImageName"].ToString()};
+                        ImageName=item["ImageName"].ToString(), ImageURL=ConfigurationManager.AppSettings["FilesURL40"] + "/ProductImages/" + item["SupplierID"].ToString() + "/" + item["ProductIdManual"].ToString() + "/"+item["ImageName"].ToString()};
                     cc.Category1Products.Add(pp);
                 }
                 cc.Category1NumberOfProducts = cc.Category1Products.Count;
@@ -925,7 +925,7 @@ namespace DataLayer
                         ProductIdManual = item["ProductIdManual"].ToString(),
                         Name = item["ProductName"].ToString(),
                         ImageName = item["ImageName"].ToString(),
-                        ImageURL = ConfigurationManager.AppSettings["FilesURL40"] + "ProductImages/" + item["SupplierID"].ToString() + "/" + item["ProductIdManual"].ToString() + "/" + item["ImageName"].ToString()
+                        ImageURL = ConfigurationManager.AppSettings["FilesURL40"] + "/ProductImages/" + item["SupplierID"].ToString() + "/" + item["ProductIdManual"].ToString() + "/" + item["ImageName"].ToString()
                     };
                     cc.Category2Products.Add(pp);
                 }

@@ -297,7 +297,7 @@ namespace DataLayer
                     ProductIdManual = item["ProductIdManual"].ToString(),
                     Name = item["ProductName"] == DBNull.Value ? null : item["ProductName"].ToString(),
                     ImageName = item["ImageName"] == DBNull.Value ? null : item["ImageName"].ToString(),
-                    ImageURL = item["ImageName"] == DBNull.Value ? null : ConfigurationManager.AppSettings["FilesURL40"] + "ProductImages/" + item["SupplierID"].ToString() + "/" + item["ProductIdManual"].ToString() + "/" + item["ImageName"].ToString()
+                    ImageURL = item["ImageName"] == DBNull.Value ? null : ConfigurationManager.AppSettings["FilesURL40"] + "/ProductImages/" + item["SupplierID"].ToString() + "/" + item["ProductIdManual"].ToString() + "/" + item["ImageName"].ToString()
                 });
             }
             return products;

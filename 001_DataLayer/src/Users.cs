@@ -1028,7 +1028,7 @@ namespace DataLayer
             string value = "";
             if (field_value_pair.Length > 0 && field_value_pair.IndexOf("=") > 0)
             {
-                string[] tokens = field_value_pair.Split("=".ToCharArray());
+                string[] tokens = field_value_pair.Split("=".ToCharArray(), 2);
 
                 field = tokens[0];
                 value = tokens[1];
@@ -1532,7 +1532,7 @@ namespace DataLayer
 
             Guid g = Guid.NewGuid();
             string userGuid = g.ToString();
-            newPassword = userGuid;
+            newPassword = Guid.NewGuid().ToString();
             string hashedPassword = GetHash(newPassword + userGuid);
 
             DataSet ds = new DataSet();
@@ -1957,7 +1957,7 @@ namespace DataLayer
                 command.CommandText = "[dbo].[UpdateToken]";
                 command.Parameters.Add(new SqlParameter("UserID", ut.UserID));
                 command.Parameters.Add(new SqlParameter("CustomerID", ut.ParentCustomerID));
-                string generatedTime = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss");
+                string generatedTime = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 token = Security.EncryptForAngular(generatedTime + "-" + ut.ChildCustomerID.ToString());
                 command.Parameters.Add(new SqlParameter("Token", token));
                 command.Parameters.Add(new SqlParameter("TokenExpiryInSeconds", ConfigurationManager.AppSettings["TokenExpiryInSeconds"].ToString()));

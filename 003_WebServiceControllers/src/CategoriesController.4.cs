@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using System.Web.Routing;
@@ -22,88 +23,92 @@ namespace WebService.Controllers
         /// </summary>
         [HttpGet]
         [Route("api/{language_id}/Categories/GetBrandProductMapping")]
-        public async void GetBrandProductMapping()
+        public async Task GetBrandProductMapping()
         {
-            HttpClient client = new HttpClient();
-            // The form body holds a single pair, with TokenUserName as the field name and
-            // TokenPassword as its value.
-            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token")
+            using (HttpClient client = new HttpClient())
             {
-                Content = new FormUrlEncodedContent(new Dictionary<string, string>
-                    {
-                        {TokenUserName,TokenPassword}
-                    })
-            };
-            request.Headers.Add("Accept", "application/json");
-            HttpResponseMessage response = await client.SendAsync(request);
-            // A non-success status throws here, so no link request and no insert happen without a
-            // token.
-            response.EnsureSuccessStatusCode();
-
-            // Get the response
-            string bearerToken = await response.Content.ReadAsStringAsync();
-
-            // Deserialize the JSON response
-            dynamic bearerTokenresult = JsonConvert.DeserializeObject<dynamic>(bearerToken);
-
-            // Get the token from the response
-            string bearerTokendata = bearerTokenresult.token;
-
-            // To Replace Opening and Closing, Curly Bracket with Empty String before send into API
-            char charToRemove = '{';
-            char charToRemove2 = '}';
-            // Every curly bracket anywhere in the token is dropped, so "{abc}" is sent as "abc".
-            string bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
-            string bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
-            string Categoryurl = VocuherApiUrl + "get_relation/brand_product";
-            HttpClient client2 = new HttpClient();
-            HttpRequestMessage request2 = new HttpRequestMessage(HttpMethod.Get, Categoryurl);
-            request2.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", bearerReplace2);
-            var response2 = await client2.SendAsync(request2);
-            response2.EnsureSuccessStatusCode();
-
-            // Get the response
-            string jsonData = await response2.Content.ReadAsStringAsync();
-
-            // Deserialize the JSON response
-            dynamic result = JsonConvert.DeserializeObject<dynamic>(jsonData);
-
-            try
-            {
-
-                // Each element of the data array is read for id, brand_id, product_id and created.
-                dynamic data = result.data;
-                int id = 0;
-                string brand_id = string.Empty;
-                string product_id = string.Empty;
-                string created = string.Empty;
-                VoucherProducts respObj = new VoucherProducts();
-                // Access and process the retrieved data
-                foreach (var item in data)
+                // The form body holds a single pair, with TokenUserName as the field name and
+                // TokenPassword as its value.
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token")
                 {
-                    // These values are declared outside the loop, so a null field keeps the value
-                    // from the previous item, or the starting value (0 or empty) on the first
-                    // item.
-                    if (item.id != null)
+                    Content = new FormUrlEncodedContent(new Dictionary<string, string>
+                        {
+                            {TokenUserName,TokenPassword}
+                        })
+                };
+                request.Headers.Add("Accept", "application/json");
+                HttpResponseMessage response = await client.SendAsync(request);
+                // A non-success status throws here, so no link request and no insert happen without a
+                // token.
+                response.EnsureSuccessStatusCode();
+
+                // Get the response
+                string bearerToken = await response.Content.ReadAsStringAsync();
+
+                // Deserialize the JSON response
+                dynamic bearerTokenresult = JsonConvert.DeserializeObject<dynamic>(bearerToken);
+
+                // Get the token from the response
+                string bearerTokendata = bearerTokenresult.token;
+
+                // To Replace Opening and Closing, Curly Bracket with Empty String before send into API
+                char charToRemove = '{';
+                char charToRemove2 = '}';
+                // Every curly bracket anywhere in the token is dropped, so "{abc}" is sent as "abc".
+                string bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
+                string bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
+                string Categoryurl = VocuherApiUrl + "get_relation/brand_product";
+                using (HttpClient client2 = new HttpClient())
+                {
+                    HttpRequestMessage request2 = new HttpRequestMessage(HttpMethod.Get, Categoryurl);
+                    request2.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", bearerReplace2);
+                    var response2 = await client2.SendAsync(request2);
+                    response2.EnsureSuccessStatusCode();
+
+                    // Get the response
+                    string jsonData = await response2.Content.ReadAsStringAsync();
+
+                    // Deserialize the JSON response
+                    dynamic result = JsonConvert.DeserializeObject<dynamic>(jsonData);
+
+                    try
                     {
-                        id = item.id;
+
+                        // Each element of the data array is read for id, brand_id, product_id and created.
+                        dynamic data = result.data;
+                        int id = 0;
+                        string brand_id = string.Empty;
+                        string product_id = string.Empty;
+                        string created = string.Empty;
+                        VoucherProducts respObj = new VoucherProducts();
+                        // Access and process the retrieved data
+                        foreach (var item in data)
+                        {
+                            // These values are declared outside the loop, so a null field keeps the value
+                            // from the previous item, or the starting value (0 or empty) on the first
+                            // item.
+                            if (item.id != null)
+                            {
+                                id = item.id;
+                            }
+                            if (item.brand_id != null)
+                            {
+                                brand_id = item.brand_id;
+                            }
+                            if (item.product_id != null)
+                            {
+                                product_id = item.product_id;
+                            }
+                            // Unlike the other fields, created is taken as given, even when it is null.
+                            created = item.created;
+                            new DataLayer.Categories().InsertbrandproductMapping(id, brand_id, product_id, created);
+                        }
                     }
-                    if (item.brand_id != null)
+                    catch (Exception ex)
                     {
-                        brand_id = item.brand_id;
+                        throw ex;
                     }
-                    if (item.product_id != null)
-                    {
-                        product_id = item.product_id;
-                    }
-                    // Unlike the other fields, created is taken as given, even when it is null.
-                    created = item.created;
-                    new DataLayer.Categories().InsertbrandproductMapping(id, brand_id, product_id, created);
                 }
-            }
-            catch (Exception ex)
-            {
-                throw ex;
             }
         }
     }

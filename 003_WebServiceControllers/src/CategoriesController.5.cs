@@ -7,6 +7,7 @@ using System.Data;
 using System.Net.Http.Headers;
 using System.Net.Http;
 using System.Reflection.Emit;
+using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using System.Web.Management;
@@ -17,11 +18,11 @@ namespace WebService.Controllers
     {
         [HttpGet]
         [Route("api/{language_id}/Categories/GetCategoryProductMapping")]
-        public async void GetCategoryProductMapping()
+        public async Task GetCategoryProductMapping()
         {
             using (HttpClient client = new HttpClient())
             {
-                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "/get_token");
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
                 // The form body holds a single pair, with TokenUserName as the field name and
                 // TokenPassword as its value.
                 request.Content = new FormUrlEncodedContent(new Dictionary<string, string>()

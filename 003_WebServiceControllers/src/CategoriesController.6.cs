@@ -9,6 +9,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading.Tasks;
 using System.Web.Configuration;
 using System.Web.Http;
 
@@ -70,7 +71,7 @@ namespace WebService.Controllers
 
         [HttpGet]
         [Route("api/{language_id}/Categories/PushOrderDetails")]
-        public async void PushOrderDetails(int OrderId)
+        public async Task PushOrderDetails(int OrderId)
         {
             string result = string.Empty;
             DataTable ds = new DataTable();
@@ -116,32 +117,36 @@ namespace WebService.Controllers
                     try
                     {
                         System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-                        HttpClient client = new HttpClient();
-                        var request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
-                        request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
+                        using (HttpClient client = new HttpClient())
                         {
-                            { TokenUserName, TokenPassword },
-                        });
-                        request.Headers.Add("Accept", "application/json");
-                        var response = await client.SendAsync(request);
-                        response.EnsureSuccessStatusCode();
-                        string bearerToken = await response.Content.ReadAsStringAsync();
-                        dynamic bearerTokenresult = JsonConvert.DeserializeObject(bearerToken);
-                        string bearerTokendata = bearerTokenresult.token;
-                        char charToRemove = '{';
-                        char charToRemove2 = '}';
-                        string bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
-                        string bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
-                        HttpClient client2 = new HttpClient();
-                        client2.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json");
-                        client2.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", bearerReplace2);
-                        var content = new StringContent(Data, Encoding.UTF8, "application/json");
-                        response = await client2.PostAsync(VocuherApiUrl + "voucher_request", content);
-                        var responses = response;
-                        string responseBody = await responses.Content.ReadAsStringAsync();
-                        if (responses.IsSuccessStatusCode)
-                        {
-                            new Categories().InsertOrderResponse(OrderId, responseBody, Data);
+                            var request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
+                            request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
+                            {
+                                { TokenUserName, TokenPassword },
+                            });
+                            request.Headers.Add("Accept", "application/json");
+                            var response = await client.SendAsync(request);
+                            response.EnsureSuccessStatusCode();
+                            string bearerToken = await response.Content.ReadAsStringAsync();
+                            dynamic bearerTokenresult = JsonConvert.DeserializeObject(bearerToken);
+                            string bearerTokendata = bearerTokenresult.token;
+                            char charToRemove = '{';
+                            char charToRemove2 = '}';
+                            string bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
+                            string bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
+                            using (HttpClient client2 = new HttpClient())
+                            {
+                                client2.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json");
+                                client2.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", bearerReplace2);
+                                var content = new StringContent(Data, Encoding.UTF8, "application/json");
+                                response = await client2.PostAsync(VocuherApiUrl + "voucher_request", content);
+                                var responses = response;
+                                string responseBody = await responses.Content.ReadAsStringAsync();
+                                if (responses.IsSuccessStatusCode)
+                                {
+                                    new Categories().InsertOrderResponse(OrderId, responseBody, Data);
+                                }
+                            }
                         }
                     }
                     catch (Exception ex)

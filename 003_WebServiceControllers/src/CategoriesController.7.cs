@@ -6,6 +6,7 @@ using System.Configuration;
 using System.Data.SqlClient;
 using System.IO;
 using System.Net.Http;
+using System.Threading.Tasks;
 using System.Web.Http;
 
 namespace WebService.Controllers
@@ -17,337 +18,341 @@ namespace WebService.Controllers
         /// </summary>
         [HttpGet]
         [Route("api/{language_id}/Categories/GetProductList")]
-        public async void GetProductList()
+        public async Task GetProductList()
         {
             int Randomprice = 1;
 
-            HttpClient client = new HttpClient();
-            var request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
-            request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
-             {
-                 { TokenUserName, TokenPassword }
-             });
-            request.Headers.Add("Accept", "application/json");
-            HttpResponseMessage response = await client.SendAsync(request);
-            response.EnsureSuccessStatusCode();
-            string bearerToken = await response.Content.ReadAsStringAsync();
-            // Parse JSON response
-            dynamic bearerTokenresult = JsonConvert.DeserializeObject(bearerToken);
-
-            string bearerTokendata = bearerTokenresult.token;
-            char charToRemove = '{';
-            char charToRemove2 = '}';
-            var bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
-            var bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
-
-            var Categoryurl = VocuherApiUrl + "get_product_list";
-            client = new HttpClient();
-            var request2 = new HttpRequestMessage(HttpMethod.Get, Categoryurl);
-            request2.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", bearerReplace2);
-            response = await client.SendAsync(request2);
-            response.EnsureSuccessStatusCode();
-            string ss = await response.Content.ReadAsStringAsync();
-            // Parse JSON response
-            string jsonData = ss;
-            dynamic result = JsonConvert.DeserializeObject(jsonData);
-            // Accessing the data
-            dynamic data = result.data;
-
-            try
+            using (HttpClient client = new HttpClient())
             {
-                Models.VoucherProducts respObj = new Models.VoucherProducts();
-                foreach (var item in data)
+                var request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
+                request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
+                 {
+                     { TokenUserName, TokenPassword }
+                 });
+                request.Headers.Add("Accept", "application/json");
+                HttpResponseMessage response = await client.SendAsync(request);
+                response.EnsureSuccessStatusCode();
+                string bearerToken = await response.Content.ReadAsStringAsync();
+                // Parse JSON response
+                dynamic bearerTokenresult = JsonConvert.DeserializeObject(bearerToken);
+
+                string bearerTokendata = bearerTokenresult.token;
+                char charToRemove = '{';
+                char charToRemove2 = '}';
+                var bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
+                var bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
+
+                var Categoryurl = VocuherApiUrl + "get_product_list";
+                using (HttpClient client1 = new HttpClient())
                 {
-                    if (item.id != null)
-                    {
-                        respObj.id = item.id;
-                    }
-                    else
-                    {
-                        respObj.id = 0;
-                    }
-                    if (item.external_product_id != null)
-                    {
-                        respObj.external_product_id = item.external_product_id;
-                    }
-                    else
-                    {
-                        respObj.external_product_id = "";
-                    }
-                    if (item.parent_external_id != null)
-                    {
-                        respObj.external_parent_product_id = item.external_parent_product_id;
-                    }
-                    else
-                    {
-                        respObj.external_parent_product_id = 0;
-                    }
-                    respObj.category = item.category;
-                    respObj.sku = item.sku;
-                    respObj.name = item.name;
-                    respObj.description = item.description;
-                    respObj.TYPE = item.TYPE;
-                    respObj.brandName = item.brandName;
-                    respObj.currency_code = item.currency_code;
-                    respObj.currency_numericCode = item.currency_numericCode;
-                    respObj.url = item.url;
-                    respObj.minPrice = item.minPrice;
-                    respObj.maxPrice = item.maxPrice;
-                    respObj.thumbnail = item.thumbnail;
-                    respObj.mobile = item.mobile;
-                    respObj.basee = item.basee;
-                    respObj.small = item.small;
-                    respObj.expiry = item.expiry;
-                    respObj.price = item.price;
-                    respObj.discount = item.discount;
-                    respObj.gst = item.gst;
-                    respObj.parent_brandName = item.parent_brandName;
-                    respObj.tnc = item.tnc;
+                    var request2 = new HttpRequestMessage(HttpMethod.Get, Categoryurl);
+                    request2.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", bearerReplace2);
+                    response = await client1.SendAsync(request2);
+                    response.EnsureSuccessStatusCode();
+                    string ss = await response.Content.ReadAsStringAsync();
+                    // Parse JSON response
+                    string jsonData = ss;
+                    dynamic result = JsonConvert.DeserializeObject(jsonData);
+                    // Accessing the data
+                    dynamic data = result.data;
 
-                    #region Product Insert Manuall
-                    var ProductIDManual = new DataLayer.Products().GetProductIDManual();
-                    if (ProductIDManual != "")
+                    try
                     {
-                        Models.CreationError ObjCreationError = null;
-
-                        try
+                        Models.VoucherProducts respObj = new Models.VoucherProducts();
+                        foreach (var item in data)
                         {
-                            Product productDetails = new Product();
-                            productDetails.SupplierID = 2;
-                            productDetails.ProductIdManual = ProductIDManual;
-                            productDetails.isImported = false;
-                            productDetails.UndersupplierProductID = "Voucher123";
-                            productDetails.VisibleOnLinkNetwork = true;
-                            productDetails.MinimumOrder = 1;
-                            productDetails.MinimumProductionOrder = 1;
-                            productDetails.DeliveryWeeksFrom = 1;
-                            productDetails.DeliveryWeeksTo = 1;
-                            productDetails.LinkToVideo = "https://youtu.be/tuc7suM3yBI";
-                            productDetails.PiecesPerUnit = 100;
-                            productDetails.FixedUnits = true;
-                            productDetails.UnitWeight = 1;
-                            productDetails.UnitHeight = 50;
-                            productDetails.UnitWidth = 5;
-                            productDetails.UnitDepth = 20;
-                            productDetails.UnitsPerCarton = 2;
-                            productDetails.CartonWeight = 0.5;
-                            productDetails.CartonHeight = 100;
-                            productDetails.CartonWidth = 50;
-                            productDetails.CartonDepth = 50;
-                            productDetails.UnitsOnPallet = 2;
-                            productDetails.CurrencyID = GetIdforValues("INR", "C", 1160);
-                            productDetails.PrintPricesCurrencyID = GetIdforValues("INR", "C", 1160);
-                            productDetails.VisibleDate = Convert.ToDateTime("2023-11-11");
-                            productDetails.DiscontinuedDate = Convert.ToDateTime("2023-11-11"); ;
-                            productDetails.UpdateReminderDate = Convert.ToDateTime("2023-11-11"); ;
-                            productDetails.AllowOrderSketch = false;
-                            productDetails.SketchPrice = null;
-                            productDetails.AllowOrderSampleWithoutLogo = false;
-                            productDetails.SampleWithoutLogoPrice = null;
-                            productDetails.SampleWithoutLogoDeliveryDays = null;
-                            productDetails.AllowOrderSampleWithLogo = false;
-                            productDetails.SampleWithLogoPrice = null;
-                            productDetails.SampleWithLogoDeliveryDays = null;
-                            productDetails.InspectionFee = null;
-                            productDetails.isInternalStockProduct = false;
-                            productDetails.StockBalance = null;
-                            productDetails.StockBalanceAlert = null;
-                            productDetails.OnStockFromDate = null;
-                            productDetails.NextShipmentDate = null;
-                            productDetails.NextShipmentStockBalance = null;
-                            productDetails.ProductNewEndDate = Convert.ToDateTime("2023-11-11");
-                            productDetails.ProductFeaturedEndDate = Convert.ToDateTime("2023-11-11"); ;
-                            productDetails.ProductHotDealEndDate = null;
-                            productDetails.ProductDiscountEndDate = Convert.ToDateTime("2023-11-11"); ;
-                            productDetails.ProductDiscountPercentage = Convert.ToInt32(10);
-                            productDetails.ChristmasGiftEndDate = null;
-                            productDetails.ExpressDeliveryEndDate = null;
-                            productDetails.NewsEndDate = null;
-                            productDetails.SpecialOffersEndDate = null;
-                            productDetails.isIndexedBySearchEngines = true;
-                            productDetails.ProductUnitID = GetIdforValues("Pieces", "U", 1160);
-                            productDetails.isExpressOrderEnabled = true;
-                            productDetails.isTransportationFree = true;
-                            productDetails.DisableTransportationCostCalculation = true;
-                            productDetails.isTransportationHandlingCostFree = true;
-                            productDetails.TransportationOriginCountryCode = GetCodeforValues("INR", "T");
-                            productDetails.isVolumeItem = true;
-                            productDetails.CreatedByUserID = GetIdforValues("1160", "UI", 1160);
-                            productDetails.isDeleted = false;
-                            productDetails.HSCode = ProductIDManual;
-                            productDetails.CountryOfOrigin = "India";
-                            if (item.price != null)
+                            if (item.id != null)
                             {
-                                productDetails.MRP = Convert.ToDecimal(Convert.ToInt32(item.price));
+                                respObj.id = item.id;
                             }
                             else
                             {
-                                productDetails.MRP = Randomprice;
+                                respObj.id = 0;
                             }
-                            productDetails.ProductsCategoryID = "1";
-                            productDetails.CreatedByCustomerID = 0;
-                            productDetails.ProductBulkUploadID = 1;
-                            List<Translation> ret = new List<Translation>();
-                            List<ProductPrice> ret1 = new List<ProductPrice>();
-                            List<ProductPrintPrice> ret2 = new List<ProductPrintPrice>();
-                            List<Customer_Product> ret3 = new List<Customer_Product>();
-                            List<Product_Category> ret4 = new List<Product_Category>();
-
-                            ret.Add(new Translation()
+                            if (item.external_product_id != null)
                             {
-                                TranslationID = 1,
-                                LanguageID = 1,
-                                LanguageCode = "en",
-                                ObjectType = "Products",
-                                PropertyName = "ProductName",
-                                Action = ActionOptions.update,
-                                PropertyValue = item.name,
-                            });
-                            ret.Add(new Translation()
-                            {
-                                TranslationID = 1,
-                                LanguageID = 1,
-                                LanguageCode = "en",
-                                ObjectType = "Products",
-                                PropertyName = "ProductH1Name",
-                                Action = ActionOptions.update,
-                                PropertyValue = item.name,
-                            });
-                            ret.Add(new Translation()
-                            {
-                                TranslationID = 1,
-                                LanguageID = 1,
-                                LanguageCode = "en",
-                                ObjectType = "Products",
-                                PropertyName = "ProductDescription",
-                                Action = ActionOptions.update,
-                                PropertyValue = item.description,
-                            });
-                            ret.Add(new Translation()
-                            {
-                                TranslationID = 1,
-                                LanguageID = 1,
-                                LanguageCode = "en",
-                                ObjectType = "Products",
-                                PropertyName = "OriginCountry",
-                                Action = ActionOptions.update,
-                                PropertyValue = "India",
-                            });
-                            ret.Add(new Translation()
-                            {
-                                TranslationID = 1,
-                                LanguageID = 1,
-                                LanguageCode = "en",
-                                ObjectType = "Products",
-                                PropertyName = "ProductMetaDescription",
-                                Action = ActionOptions.update,
-                                PropertyValue = item.description,
-                            });
-                            ret.Add(new Translation()
-                            {
-                                TranslationID = 1,
-                                LanguageID = 1,
-                                LanguageCode = "en",
-                                ObjectType = "Products",
-                                PropertyName = "Material",
-                                Action = ActionOptions.update,
-                                PropertyValue = "Clothing",
-                            });
-                            ret.Add(new Translation()
-                            {
-                                TranslationID = 1,
-                                LanguageID = 1,
-                                LanguageCode = "en",
-                                ObjectType = "Products",
-                                PropertyName = "ProductCardLabel",
-                                Action = ActionOptions.update,
-                                PropertyValue = "Clothing",
-                            });
-                            ret.Add(new Translation()
-                            {
-                                TranslationID = 1,
-                                LanguageID = 1,
-                                LanguageCode = "en",
-                                ObjectType = "Products",
-                                PropertyName = "ImageAlternativeText",
-                                Action = ActionOptions.update,
-                                PropertyValue = item.parent_brandName,
-                            });
-                            ret.Add(new Translation()
-                            {
-                                TranslationID = 1,
-                                LanguageID = 1,
-                                LanguageCode = "en",
-                                ObjectType = "Products",
-                                PropertyName = "AdditionalData",
-                                Action = ActionOptions.update,
-                                PropertyValue = ProductIDManual,
-                            });
-                            productDetails.Translations = ret;
-
-
-
-                            ret1.Add(new ProductPrice()
-                            {
-                                MinimumQuantity = 0,
-                                MaximumQuantity = int.MaxValue,
-                                Price = Convert.ToDecimal(Randomprice),
-                                isFixedPrice = false,
-                                ProductPrintPrices = ret2,
-                                Action = ActionOptions.update,
-                            });
-                            productDetails.ProductPrices = ret1;
-
-                            ret3.Add(new Customer_Product()
-                            {
-
-                                CustomerID = 1160,
-                                Action = ActionOptions.update,
-
-                            });
-                            productDetails.ProductCustomers = ret3;
-
-                            ret4.Add(new Product_Category()
-                            {
-                                CustomerID = 1160,
-                                CategoryID = GetIdforValues("Celebrations", "CI", 1160),
-                                Action = ActionOptions.update,
-                            });
-                            productDetails.ProductCategories = ret4;
-                            productDetails.ImageName = "camping.png";
-                            #region
-                            string destinationImagePath = ConfigurationManager.AppSettings["FilesPhysicalPath40"] + "ProductImages\\";
-                            string ProductImagesFolder = destinationImagePath + productDetails.SupplierID + "\\" + productDetails.ProductIdManual + "\\";
-                            string ImageFileFolderPath = string.Empty;
-
-                            if (!Directory.Exists(destinationImagePath))
-                            {
-                                Directory.CreateDirectory(destinationImagePath);
+                                respObj.external_product_id = item.external_product_id;
                             }
-                            Directory.CreateDirectory(ProductImagesFolder);
+                            else
+                            {
+                                respObj.external_product_id = "";
+                            }
+                            if (item.external_parent_product_id != null)
+                            {
+                                respObj.external_parent_product_id = item.external_parent_product_id;
+                            }
+                            else
+                            {
+                                respObj.external_parent_product_id = 0;
+                            }
+                            respObj.category = item.category;
+                            respObj.sku = item.sku;
+                            respObj.name = item.name;
+                            respObj.description = item.description;
+                            respObj.TYPE = item.TYPE;
+                            respObj.brandName = item.brandName;
+                            respObj.currency_code = item.currency_code;
+                            respObj.currency_numericCode = item.currency_numericCode;
+                            respObj.url = item.url;
+                            respObj.minPrice = item.minPrice;
+                            respObj.maxPrice = item.maxPrice;
+                            respObj.thumbnail = item.thumbnail;
+                            respObj.mobile = item.mobile;
+                            respObj.basee = item.basee;
+                            respObj.small = item.small;
+                            respObj.expiry = item.expiry;
+                            respObj.price = item.price;
+                            respObj.discount = item.discount;
+                            respObj.gst = item.gst;
+                            respObj.parent_brandName = item.parent_brandName;
+                            respObj.tnc = item.tnc;
+
+                            #region Product Insert Manuall
+                            var ProductIDManual = new DataLayer.Products().GetProductIDManual();
+                            if (ProductIDManual != "")
+                            {
+                                Models.CreationError ObjCreationError = new Models.CreationError();
+
+                                try
+                                {
+                                    Product productDetails = new Product();
+                                    productDetails.SupplierID = 2;
+                                    productDetails.ProductIdManual = ProductIDManual;
+                                    productDetails.isImported = false;
+                                    productDetails.UndersupplierProductID = "Voucher123";
+                                    productDetails.VisibleOnLinkNetwork = true;
+                                    productDetails.MinimumOrder = 1;
+                                    productDetails.MinimumProductionOrder = 1;
+                                    productDetails.DeliveryWeeksFrom = 1;
+                                    productDetails.DeliveryWeeksTo = 1;
+                                    productDetails.LinkToVideo = "https://youtu.be/tuc7suM3yBI";
+                                    productDetails.PiecesPerUnit = 100;
+                                    productDetails.FixedUnits = true;
+                                    productDetails.UnitWeight = 1;
+                                    productDetails.UnitHeight = 50;
+                                    productDetails.UnitWidth = 5;
+                                    productDetails.UnitDepth = 20;
+                                    productDetails.UnitsPerCarton = 2;
+                                    productDetails.CartonWeight = 0.5;
+                                    productDetails.CartonHeight = 100;
+                                    productDetails.CartonWidth = 50;
+                                    productDetails.CartonDepth = 50;
+                                    productDetails.UnitsOnPallet = 2;
+                                    productDetails.CurrencyID = GetIdforValues("INR", "C", 1160);
+                                    productDetails.PrintPricesCurrencyID = GetIdforValues("INR", "C", 1160);
+                                    productDetails.VisibleDate = Convert.ToDateTime("2023-11-11");
+                                    productDetails.DiscontinuedDate = Convert.ToDateTime("2023-11-11"); ;
+                                    productDetails.UpdateReminderDate = Convert.ToDateTime("2023-11-11"); ;
+                                    productDetails.AllowOrderSketch = false;
+                                    productDetails.SketchPrice = null;
+                                    productDetails.AllowOrderSampleWithoutLogo = false;
+                                    productDetails.SampleWithoutLogoPrice = null;
+                                    productDetails.SampleWithoutLogoDeliveryDays = null;
+                                    productDetails.AllowOrderSampleWithLogo = false;
+                                    productDetails.SampleWithLogoPrice = null;
+                                    productDetails.SampleWithLogoDeliveryDays = null;
+                                    productDetails.InspectionFee = null;
+                                    productDetails.isInternalStockProduct = false;
+                                    productDetails.StockBalance = null;
+                                    productDetails.StockBalanceAlert = null;
+                                    productDetails.OnStockFromDate = null;
+                                    productDetails.NextShipmentDate = null;
+                                    productDetails.NextShipmentStockBalance = null;
+                                    productDetails.ProductNewEndDate = Convert.ToDateTime("2023-11-11");
+                                    productDetails.ProductFeaturedEndDate = Convert.ToDateTime("2023-11-11"); ;
+                                    productDetails.ProductHotDealEndDate = null;
+                                    productDetails.ProductDiscountEndDate = Convert.ToDateTime("2023-11-11"); ;
+                                    productDetails.ProductDiscountPercentage = Convert.ToInt32(10);
+                                    productDetails.ChristmasGiftEndDate = null;
+                                    productDetails.ExpressDeliveryEndDate = null;
+                                    productDetails.NewsEndDate = null;
+                                    productDetails.SpecialOffersEndDate = null;
+                                    productDetails.isIndexedBySearchEngines = true;
+                                    productDetails.ProductUnitID = GetIdforValues("Pieces", "U", 1160);
+                                    productDetails.isExpressOrderEnabled = true;
+                                    productDetails.isTransportationFree = true;
+                                    productDetails.DisableTransportationCostCalculation = true;
+                                    productDetails.isTransportationHandlingCostFree = true;
+                                    productDetails.TransportationOriginCountryCode = GetCodeforValues("INR", "T");
+                                    productDetails.isVolumeItem = true;
+                                    productDetails.CreatedByUserID = GetIdforValues("1160", "UI", 1160);
+                                    productDetails.isDeleted = false;
+                                    productDetails.HSCode = ProductIDManual;
+                                    productDetails.CountryOfOrigin = "India";
+                                    if (item.price != null)
+                                    {
+                                        productDetails.MRP = Convert.ToDecimal(item.price);
+                                    }
+                                    else
+                                    {
+                                        productDetails.MRP = Randomprice;
+                                    }
+                                    productDetails.ProductsCategoryID = "1";
+                                    productDetails.CreatedByCustomerID = 0;
+                                    productDetails.ProductBulkUploadID = 1;
+                                    List<Translation> ret = new List<Translation>();
+                                    List<ProductPrice> ret1 = new List<ProductPrice>();
+                                    List<ProductPrintPrice> ret2 = new List<ProductPrintPrice>();
+                                    List<Customer_Product> ret3 = new List<Customer_Product>();
+                                    List<Product_Category> ret4 = new List<Product_Category>();
+
+                                    ret.Add(new Translation()
+                                    {
+                                        TranslationID = 1,
+                                        LanguageID = 1,
+                                        LanguageCode = "en",
+                                        ObjectType = "Products",
+                                        PropertyName = "ProductName",
+                                        Action = ActionOptions.update,
+                                        PropertyValue = item.name,
+                                    });
+                                    ret.Add(new Translation()
+                                    {
+                                        TranslationID = 1,
+                                        LanguageID = 1,
+                                        LanguageCode = "en",
+                                        ObjectType = "Products",
+                                        PropertyName = "ProductH1Name",
+                                        Action = ActionOptions.update,
+                                        PropertyValue = item.name,
+                                    });
+                                    ret.Add(new Translation()
+                                    {
+                                        TranslationID = 1,
+                                        LanguageID = 1,
+                                        LanguageCode = "en",
+                                        ObjectType = "Products",
+                                        PropertyName = "ProductDescription",
+                                        Action = ActionOptions.update,
+                                        PropertyValue = item.description,
+                                    });
+                                    ret.Add(new Translation()
+                                    {
+                                        TranslationID = 1,
+                                        LanguageID = 1,
+                                        LanguageCode = "en",
+                                        ObjectType = "Products",
+                                        PropertyName = "OriginCountry",
+                                        Action = ActionOptions.update,
+                                        PropertyValue = "India",
+                                    });
+                                    ret.Add(new Translation()
+                                    {
+                                        TranslationID = 1,
+                                        LanguageID = 1,
+                                        LanguageCode = "en",
+                                        ObjectType = "Products",
+                                        PropertyName = "ProductMetaDescription",
+                                        Action = ActionOptions.update,
+                                        PropertyValue = item.description,
+                                    });
+                                    ret.Add(new Translation()
+                                    {
+                                        TranslationID = 1,
+                                        LanguageID = 1,
+                                        LanguageCode = "en",
+                                        ObjectType = "Products",
+                                        PropertyName = "Material",
+                                        Action = ActionOptions.update,
+                                        PropertyValue = "Clothing",
+                                    });
+                                    ret.Add(new Translation()
+                                    {
+                                        TranslationID = 1,
+                                        LanguageID = 1,
+                                        LanguageCode = "en",
+                                        ObjectType = "Products",
+                                        PropertyName = "ProductCardLabel",
+                                        Action = ActionOptions.update,
+                                        PropertyValue = "Clothing",
+                                    });
+                                    ret.Add(new Translation()
+                                    {
+                                        TranslationID = 1,
+                                        LanguageID = 1,
+                                        LanguageCode = "en",
+                                        ObjectType = "Products",
+                                        PropertyName = "ImageAlternativeText",
+                                        Action = ActionOptions.update,
+                                        PropertyValue = item.parent_brandName,
+                                    });
+                                    ret.Add(new Translation()
+                                    {
+                                        TranslationID = 1,
+                                        LanguageID = 1,
+                                        LanguageCode = "en",
+                                        ObjectType = "Products",
+                                        PropertyName = "AdditionalData",
+                                        Action = ActionOptions.update,
+                                        PropertyValue = ProductIDManual,
+                                    });
+                                    productDetails.Translations = ret;
+
+
+
+                                    ret1.Add(new ProductPrice()
+                                    {
+                                        MinimumQuantity = 0,
+                                        MaximumQuantity = int.MaxValue,
+                                        Price = productDetails.MRP,
+                                        isFixedPrice = false,
+                                        ProductPrintPrices = ret2,
+                                        Action = ActionOptions.update,
+                                    });
+                                    productDetails.ProductPrices = ret1;
+
+                                    ret3.Add(new Customer_Product()
+                                    {
+
+                                        CustomerID = 1160,
+                                        Action = ActionOptions.update,
+
+                                    });
+                                    productDetails.ProductCustomers = ret3;
+
+                                    ret4.Add(new Product_Category()
+                                    {
+                                        CustomerID = 1160,
+                                        CategoryID = GetIdforValues("Celebrations", "CI", 1160),
+                                        Action = ActionOptions.update,
+                                    });
+                                    productDetails.ProductCategories = ret4;
+                                    productDetails.ImageName = "camping.png";
+                                    #region
+                                    string destinationImagePath = ConfigurationManager.AppSettings["FilesPhysicalPath40"] + "ProductImages\\";
+                                    string ProductImagesFolder = destinationImagePath + productDetails.SupplierID + "\\" + productDetails.ProductIdManual + "\\";
+                                    string ImageFileFolderPath = string.Empty;
+
+                                    if (!Directory.Exists(destinationImagePath))
+                                    {
+                                        Directory.CreateDirectory(destinationImagePath);
+                                    }
+                                    Directory.CreateDirectory(ProductImagesFolder);
+                                    #endregion
+                                    new DataLayer.Products().createProduct(productDetails);
+                                }
+                                catch (Exception ex)
+                                {
+                                    ObjCreationError.Error = "Unable to find the value.Please try again";
+                                }
+                                ObjCreationError = null;
+                            }
                             #endregion
-                            new DataLayer.Products().createProduct(productDetails);
-                        }
-                        catch (Exception ex)
-                        {
-                            ObjCreationError.Error = "Unable to find the value.Please try again";
-                        }
-                        ObjCreationError = null;
-                    }
-                    #endregion
-                    var ProductID = new DataLayer.Products().GetProductID(ProductIDManual);
-                    respObj.ProductID = ProductID;
+                            var ProductID = new DataLayer.Products().GetProductID(ProductIDManual);
+                            respObj.ProductID = ProductID;
 
-                    if (ProductID != 0)
-                    {
-                        new DataLayer.Categories().InsertVoucherProduct(respObj);
-                    }
+                            if (ProductID != 0)
+                            {
+                                new DataLayer.Categories().InsertVoucherProduct(respObj);
+                            }
                 
 
-                }
+                        }
 
+                    }
+                    catch (Exception Ex) { throw Ex; }
+                }
             }
-            catch (Exception Ex) { throw Ex; }
         }
 
     }

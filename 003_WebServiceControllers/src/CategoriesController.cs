@@ -243,9 +243,8 @@ namespace WebService.Controllers
             {
                 campaignId = outValueCampaignId;
             }
-            // Unlike the flags in the other actions, this one uses Convert.ToBoolean. Values other
-            // than "true" or "false" (any case) throw FormatException instead of reading as false.
-            bool IsChildShop = HttpContext.Current.Request.QueryString["IsChildShop"] != null ? Convert.ToBoolean(HttpContext.Current.Request.QueryString["IsChildShop"]) : false;
+            // Like the flags in the other actions, only "true" (any case) reads as true.
+            bool IsChildShop = HttpContext.Current.Request.QueryString["IsChildShop"] != null ? HttpContext.Current.Request.QueryString["IsChildShop"].ToString().ToLower() == "true" : false;
             
 
             // The GET variant passes null for product tags. Tag filtering is only available
@@ -504,7 +503,7 @@ namespace WebService.Controllers
         {
             bool result = true;
             ms = new System.Web.Http.ModelBinding.ModelStateDictionary();
-            if (category.Translations == null || category.Translations.Count == 0)
+            if (category?.Translations == null || category.Translations.Count == 0)
                 ms.AddModelError("category.Translations", "Category translations are required.");
             else
             {

@@ -152,7 +152,7 @@ namespace BackEnd.Tests
         {
             var cc = C("api/en/comparecategories").CompareCategories(new CategoriesCompare { CategoryID1 = 5, CustomerID1 = 1160, CategoryID2 = 2, CustomerID2 = 1160 });
             Assert.Equal("Celebrations", cc.CategoryName1);
-            Assert.Contains(cc.ProductsOnlyInCategory1, p => p.Name == "Balloons");
+            Assert.Equal("http://127.0.0.1:8080/files/ProductImages/1/P-104/balloons.jpg", cc.ProductsOnlyInCategory1.Single(p => p.Name == "Balloons").ImageURL);
             Assert.Equal(101, cc.ProductsInBothCategories.Single().ProductID);
             Assert.Empty(cc.ProductsOnlyInCategory2);
         }

@@ -130,6 +130,7 @@ namespace BackEnd.Tests
             User forgot = users.forgotPassword(u.UserName, 401);
             Assert.Equal((u.Email, "en"), (forgot.Email, forgot.LanguageCode));
             Assert.Equal(u.UserID, users.loginUser(u.UserName, forgot.Password, 401, null));
+            Assert.NotEqual(users.getUser(u.UserID, false).HashKey, forgot.Password);         // the stored salt is not the password
             Assert.Null(users.forgotPassword("nobody@users.test", 401).Email);
 
             Assert.Equal(u.Email, users.ChangePassword(u.UserName, "changed1", "Users Shop").Email);
