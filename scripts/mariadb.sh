@@ -2,7 +2,7 @@
 # Starts the project's private MariaDB (the data behind the SQL Server stand-in, stubs/SqlServer):
 # a fresh datadir under <repo>/.run/mariadb (wiped each run), mariadbd on 127.0.0.1:3307 in the
 # background (pid in .run/mariadb.pid, log in .run/mariadb.log), database BackEnd, TCP user
-# backend/backend, then every 001_DataLayer/sql/*.sql loaded in file-name order.
+# backend/backend, then every DataLayer/sql/*.sql loaded in file-name order.
 # Usage: scripts/mariadb.sh          start (stops one this script started before)
 #        scripts/mariadb.sh stop     stop it
 set -euo pipefail
@@ -59,5 +59,5 @@ shopt -s nullglob
 while IFS= read -r f; do
   [ -n "$f" ] || continue
   client --default-character-set=utf8mb4 "$DB" <"$f" || { echo "loading $f failed" >&2; exit 1; }
-done < <(printf '%s\n' "$ROOT"/001_DataLayer/sql/*.sql | LC_ALL=C sort)
+done < <(printf '%s\n' "$ROOT"/DataLayer/sql/*.sql | LC_ALL=C sort)
 echo "MariaDB running: pid $(cat "$PIDFILE") (in $PIDFILE), 127.0.0.1:$PORT, database $DB, user $DBUSER/$DBPASS"

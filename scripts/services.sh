@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts (or stops) what the data layer and the voucher jobs need: MariaDB loaded fresh from
-# 001_DataLayer/sql, the SQL Server stand-in on 127.0.0.1:14330 and the voucher provider stand-in
+# DataLayer/sql, the SQL Server stand-in on 127.0.0.1:14330 and the voucher provider stand-in
 # on 127.0.0.1:8093. Build first (dotnet build BackEnd.slnx).
 # Usage: scripts/services.sh start | stop
 set -euo pipefail

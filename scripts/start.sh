@@ -21,8 +21,8 @@ stop_all() {
 trap stop_all EXIT
 trap 'exit 0' INT TERM
 
-cd "$ROOT/003_WebServiceControllers"
-MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$ROOT/003_WebServiceControllers" \
+cd "$ROOT/WebService"
+MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$ROOT/WebService" \
   /socket=tcp:127.0.0.1:9000 >"$RUN/fastcgi.log" 2>&1 </dev/null &
 echo $! >"$RUN/fastcgi.pid"
 
@@ -40,7 +40,7 @@ http {
   scgi_temp_path $RUN/nginx/scgi;
   server {
     listen 127.0.0.1:8080;
-    root $ROOT/003_WebServiceControllers;
+    root $ROOT/WebService;
     location / {
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";

@@ -10,7 +10,7 @@
 //   ListenPort=14330  MariaDbHost=127.0.0.1  MariaDbPort=3307  MariaDbUser=backend
 //   MariaDbPassword=backend  MariaDbDatabase=BackEnd
 //
-// Conventions for procedure authors (001_DataLayer/sql):
+// Conventions for procedure authors (DataLayer/sql):
 // - RPC `[dbo].[Name]` runs `CALL Name(...)`. The caller's arguments are lined up BY NAME with the
 //   procedure's declared parameters (leading @ stripped, case-insensitive): name MariaDB parameters exactly
 //   like the C# SqlParameters. A parameter the caller omits or sends as "default" is NULL, so write
