@@ -1,4 +1,4 @@
--- Orders area (DataLayer.Orders, Orders.2.cs and Orders.3.cs): orders, their suborders and items,
+-- Orders area (DataLayer.Orders, Orders.Operations.cs and Orders.Reports.cs): orders, their suborders and items,
 -- notifications, shipment trackings, stock, uploads of fulfillment orders, and the reports.
 -- An order belongs to a customer (webshop) and is placed by a user; its items are either directly on
 -- the order (SuborderID NULL) or in a suborder (one delivery with its own date and transportation cost).
@@ -295,7 +295,7 @@ END //
 
 -- 4. Shipment tracking ----------------------------------------------------------------------------
 
--- The rows of a UPS or DHL booking table (the columns of Orders.2.cs, all sent as text) stored with
+-- The rows of a UPS or DHL booking table (the columns of Orders.Operations.cs, all sent as text) stored with
 -- their carrier.
 CREATE PROCEDURE InsertShipmentTrackings(IN pCarrier VARCHAR(10), IN pRows LONGTEXT)
 BEGIN
@@ -401,7 +401,7 @@ END //
 
 -- Orders not deleted, of CustomerID when given (with IncludeChildShopOrders = 1 also of its child
 -- shops), placed from/to the dates when given, of OrderID when given; newest first. The columns are
--- read by position (Orders.2.cs) and none may be NULL. OrderStatus: the status name in LanguageCode.
+-- read by position (Orders.Operations.cs) and none may be NULL. OrderStatus: the status name in LanguageCode.
 CREATE PROCEDURE GetOrderSummary(IN LanguageCode VARCHAR(10), IN CustomerID INT, IN IncludeChildShopOrders BOOLEAN,
     IN OrderPlacedFromDate DATETIME, IN OrderPlacedToDate DATETIME, IN OrderID INT)
 BEGIN

@@ -11,7 +11,7 @@ using Xunit;
 namespace BackEnd.Tests
 {
     /// <summary>
-    /// DataLayer.Orders (Orders.2.cs, Orders.3.cs) against the database through the SQL Server stand-in.
+    /// DataLayer.Orders (Orders.Operations.cs, Orders.Reports.cs) against the database through the SQL Server stand-in.
     /// Read-only tests use the seed order ORD-SEED-1 (90_seed_orders.sql); the others make their own orders.
     /// </summary>
     public class OrdersDataTests
