@@ -104,7 +104,7 @@ sealed class Session(TcpClient client, Settings settings)
         int packetSize = BitConverter.ToInt32(msg, 8);
         packetSize = packetSize == 0 ? 4096 : Math.Clamp(packetSize, 512, 32767);
         w.EnvChange(1, database, "master");
-        w.EnvChangeBytes(7, T.Collation);
+        w.EnvChangeBytes(7, TdsType.Collation);
         w.EnvChange(2, "us_english", "");
         w.LoginAck();
         w.EnvChange(4, packetSize.ToString(), packetSize.ToString());
@@ -140,7 +140,7 @@ sealed class Session(TcpClient client, Settings settings)
             p.IsOutput = (status & 0x01) != 0;
             p.Type = r.ReadTypeInfo();
             p.Value = r.ReadValue(p.Type);
-            p.IsDefault = (status & 0x02) != 0 && p.Type.Type != T.Tvp;
+            p.IsDefault = (status & 0x02) != 0 && p.Type.Type != TdsType.Tvp;
             ps.Add(p);
         }
         string name = proc.Split('.')[^1].Trim('[', ']', '`', ' ');

@@ -57,7 +57,7 @@ sealed class PacketIO(Stream stream)
 }
 
 /// <summary>TDS data types (the subset used).</summary>
-static class T
+static class TdsType
 {
     public const byte Null = 0x1F, Int1 = 0x30, Bit = 0x32, Int2 = 0x34, Int4 = 0x38, DateTim4 = 0x3A, Flt4 = 0x3B,
         Money = 0x3C, DateTime = 0x3D, Flt8 = 0x3E, Money4 = 0x7A, Int8 = 0x7F,
@@ -77,29 +77,29 @@ sealed class TypeInfo
     public byte Prec, Scale;
     public List<TypeInfo> TvpColumns;
     public List<bool> TvpDefault;
-    public bool IsPlp => Len == 0xFFFF && Type is T.BigVarBin or T.BigVarChar or T.BigBinary or T.BigChar or T.NVarChar or T.NChar;
+    public bool IsPlp => Len == 0xFFFF && Type is TdsType.BigVarBin or TdsType.BigVarChar or TdsType.BigBinary or TdsType.BigChar or TdsType.NVarChar or TdsType.NChar;
 
-    public static TypeInfo Int(int len = 4) => new() { Type = T.IntN, Len = len };
-    public static readonly TypeInfo BitT = new() { Type = T.BitN, Len = 1 }, Float = new() { Type = T.FltN, Len = 8 },
-        DateTime = new() { Type = T.DateTimN, Len = 8 }, NVarCharMax = new() { Type = T.NVarChar, Len = 0xFFFF },
-        VarBinaryMax = new() { Type = T.BigVarBin, Len = 0xFFFF };
+    public static TypeInfo Int(int len = 4) => new() { Type = TdsType.IntN, Len = len };
+    public static readonly TypeInfo BitT = new() { Type = TdsType.BitN, Len = 1 }, Float = new() { Type = TdsType.FltN, Len = 8 },
+        DateTime = new() { Type = TdsType.DateTimN, Len = 8 }, NVarCharMax = new() { Type = TdsType.NVarChar, Len = 0xFFFF },
+        VarBinaryMax = new() { Type = TdsType.BigVarBin, Len = 0xFFFF };
     public static TypeInfo Dec(int prec, int scale)
     {
         prec = Math.Clamp(prec, 1, 38);
-        return new() { Type = T.DecimalN, Prec = (byte)prec, Scale = (byte)Math.Clamp(scale, 0, prec), Len = prec <= 9 ? 5 : prec <= 19 ? 9 : prec <= 28 ? 13 : 17 };
+        return new() { Type = TdsType.DecimalN, Prec = (byte)prec, Scale = (byte)Math.Clamp(scale, 0, prec), Len = prec <= 9 ? 5 : prec <= 19 ? 9 : prec <= 28 ? 13 : 17 };
     }
 
     /// <summary>The type in which a value of this (caller-declared) type is sent back (OUTPUT parameters).</summary>
     public TypeInfo ForOutput() => Type switch
     {
-        T.IntN or T.Int1 or T.Int2 or T.Int4 or T.Int8 => Int(Type switch { T.Int1 => 1, T.Int2 => 2, T.Int4 => 4, T.Int8 => 8, _ => Len }),
-        T.BitN or T.Bit => BitT,
-        T.FltN or T.Flt8 or T.Flt4 => new() { Type = T.FltN, Len = Type == T.Flt4 ? 4 : Type == T.Flt8 ? 8 : Len },
-        T.DecimalN or T.NumericN or T.Decimal or T.Numeric => Dec(Prec, Scale),
-        T.MoneyN or T.Money or T.Money4 => new() { Type = T.MoneyN, Len = 8 },
-        T.Guid => new() { Type = T.Guid, Len = 16 },
-        T.DateTimN or T.DateTime or T.DateTim4 or T.DateN or T.DateTime2N => DateTime,
-        T.BigVarBin or T.BigBinary => VarBinaryMax,
+        TdsType.IntN or TdsType.Int1 or TdsType.Int2 or TdsType.Int4 or TdsType.Int8 => Int(Type switch { TdsType.Int1 => 1, TdsType.Int2 => 2, TdsType.Int4 => 4, TdsType.Int8 => 8, _ => Len }),
+        TdsType.BitN or TdsType.Bit => BitT,
+        TdsType.FltN or TdsType.Flt8 or TdsType.Flt4 => new() { Type = TdsType.FltN, Len = Type == TdsType.Flt4 ? 4 : Type == TdsType.Flt8 ? 8 : Len },
+        TdsType.DecimalN or TdsType.NumericN or TdsType.Decimal or TdsType.Numeric => Dec(Prec, Scale),
+        TdsType.MoneyN or TdsType.Money or TdsType.Money4 => new() { Type = TdsType.MoneyN, Len = 8 },
+        TdsType.Guid => new() { Type = TdsType.Guid, Len = 16 },
+        TdsType.DateTimN or TdsType.DateTime or TdsType.DateTim4 or TdsType.DateN or TdsType.DateTime2N => DateTime,
+        TdsType.BigVarBin or TdsType.BigBinary => VarBinaryMax,
         _ => NVarCharMax,
     };
 }
@@ -126,17 +126,17 @@ sealed class TdsReader(byte[] buf, int pos = 0)
         var t = new TypeInfo { Type = U8() };
         switch (t.Type)
         {
-            case T.Null: case T.Int1: case T.Bit: t.Len = t.Type == T.Null ? 0 : 1; break;
-            case T.Int2: t.Len = 2; break;
-            case T.Int4: case T.DateTim4: case T.Flt4: case T.Money4: t.Len = 4; break;
-            case T.Money: case T.DateTime: case T.Flt8: case T.Int8: t.Len = 8; break;
-            case T.Guid: case T.IntN: case T.BitN: case T.FltN: case T.MoneyN: case T.DateTimN: t.Len = U8(); break;
-            case T.Decimal: case T.Numeric: case T.DecimalN: case T.NumericN: t.Len = U8(); t.Prec = U8(); t.Scale = U8(); break;
-            case T.DateN: t.Len = 3; break;
-            case T.DateTime2N: t.Scale = U8(); break;
-            case T.BigVarBin: case T.BigBinary: t.Len = U16(); break;
-            case T.BigVarChar: case T.BigChar: case T.NVarChar: case T.NChar: t.Len = U16(); Pos += 5; break; // + collation
-            case T.Tvp:
+            case TdsType.Null: case TdsType.Int1: case TdsType.Bit: t.Len = t.Type == TdsType.Null ? 0 : 1; break;
+            case TdsType.Int2: t.Len = 2; break;
+            case TdsType.Int4: case TdsType.DateTim4: case TdsType.Flt4: case TdsType.Money4: t.Len = 4; break;
+            case TdsType.Money: case TdsType.DateTime: case TdsType.Flt8: case TdsType.Int8: t.Len = 8; break;
+            case TdsType.Guid: case TdsType.IntN: case TdsType.BitN: case TdsType.FltN: case TdsType.MoneyN: case TdsType.DateTimN: t.Len = U8(); break;
+            case TdsType.Decimal: case TdsType.Numeric: case TdsType.DecimalN: case TdsType.NumericN: t.Len = U8(); t.Prec = U8(); t.Scale = U8(); break;
+            case TdsType.DateN: t.Len = 3; break;
+            case TdsType.DateTime2N: t.Scale = U8(); break;
+            case TdsType.BigVarBin: case TdsType.BigBinary: t.Len = U16(); break;
+            case TdsType.BigVarChar: case TdsType.BigChar: case TdsType.NVarChar: case TdsType.NChar: t.Len = U16(); Pos += 5; break; // + collation
+            case TdsType.Tvp:
                 BVarChar(); BVarChar(); BVarChar(); // database, schema, type name
                 t.TvpColumns = []; t.TvpDefault = [];
                 int count = U16();
@@ -160,22 +160,22 @@ sealed class TdsReader(byte[] buf, int pos = 0)
     {
         switch (t.Type)
         {
-            case T.Null: return null;
-            case T.Int1: case T.Bit: case T.Int2: case T.Int4: case T.DateTim4: case T.Flt4: case T.Money4:
-            case T.Money: case T.DateTime: case T.Flt8: case T.Int8:
+            case TdsType.Null: return null;
+            case TdsType.Int1: case TdsType.Bit: case TdsType.Int2: case TdsType.Int4: case TdsType.DateTim4: case TdsType.Flt4: case TdsType.Money4:
+            case TdsType.Money: case TdsType.DateTime: case TdsType.Flt8: case TdsType.Int8:
                 return Fixed(t, t.Len);
-            case T.BigVarBin: case T.BigBinary: case T.BigVarChar: case T.BigChar: case T.NVarChar: case T.NChar:
+            case TdsType.BigVarBin: case TdsType.BigBinary: case TdsType.BigVarChar: case TdsType.BigChar: case TdsType.NVarChar: case TdsType.NChar:
                 byte[] b;
                 if (t.IsPlp) b = Plp();
                 else { int n = U16(); b = n == 0xFFFF ? null : Bytes(n); }
                 if (b == null) return null;
                 return t.Type switch
                 {
-                    T.NVarChar or T.NChar => Encoding.Unicode.GetString(b),
-                    T.BigVarChar or T.BigChar => Encoding.GetEncoding(1252).GetString(b),
+                    TdsType.NVarChar or TdsType.NChar => Encoding.Unicode.GetString(b),
+                    TdsType.BigVarChar or TdsType.BigChar => Encoding.GetEncoding(1252).GetString(b),
                     _ => b,
                 };
-            case T.Tvp: return Tvp(t);
+            case TdsType.Tvp: return Tvp(t);
             default:
                 int len = U8();
                 return len == 0 ? null : Fixed(t, len);
@@ -194,21 +194,21 @@ sealed class TdsReader(byte[] buf, int pos = 0)
     {
         switch (t.Type)
         {
-            case T.Int1: case T.Int2: case T.Int4: case T.Int8: case T.IntN:
+            case TdsType.Int1: case TdsType.Int2: case TdsType.Int4: case TdsType.Int8: case TdsType.IntN:
                 return len switch { 1 => (object)(int)U8(), 2 => (int)(short)U16(), 4 => I32(), _ => I64() };
-            case T.Bit: case T.BitN: return U8() != 0;
-            case T.Flt4: case T.Flt8: case T.FltN:
+            case TdsType.Bit: case TdsType.BitN: return U8() != 0;
+            case TdsType.Flt4: case TdsType.Flt8: case TdsType.FltN:
                 return len == 4 ? BitConverter.Int32BitsToSingle(I32()) : BitConverter.Int64BitsToDouble(I64());
-            case T.Money: case T.Money4: case T.MoneyN:
+            case TdsType.Money: case TdsType.Money4: case TdsType.MoneyN:
                 if (len == 4) return I32() / 10000m;
                 long hi = I32(), lo = U32();
                 return ((hi << 32) | lo) / 10000m;
-            case T.DateTime: case T.DateTim4: case T.DateTimN:
-                if (len == 4) { int d = U16(), m = U16(); return T.Epoch1900.AddDays(d).AddMinutes(m); }
+            case TdsType.DateTime: case TdsType.DateTim4: case TdsType.DateTimN:
+                if (len == 4) { int d = U16(), m = U16(); return TdsType.Epoch1900.AddDays(d).AddMinutes(m); }
                 int days = I32(); uint t300 = U32();
-                return T.Epoch1900.AddDays(days).AddMilliseconds((int)(t300 / 0.3 + 0.5));
-            case T.DateN: return DateTime.MinValue.AddDays(U24());
-            case T.DateTime2N:
+                return TdsType.Epoch1900.AddDays(days).AddMilliseconds((int)(t300 / 0.3 + 0.5));
+            case TdsType.DateN: return DateTime.MinValue.AddDays(U24());
+            case TdsType.DateTime2N:
             {
                 int tl = len - 3;
                 long units = 0;
@@ -216,8 +216,8 @@ sealed class TdsReader(byte[] buf, int pos = 0)
                 long ticks = units * (long)Math.Pow(10, 7 - t.Scale);
                 return DateTime.MinValue.AddDays(U24()).AddTicks(ticks);
             }
-            case T.Guid: return new Guid(Bytes(16));
-            case T.Decimal: case T.Numeric: case T.DecimalN: case T.NumericN:
+            case TdsType.Guid: return new Guid(Bytes(16));
+            case TdsType.Decimal: case TdsType.Numeric: case TdsType.DecimalN: case TdsType.NumericN:
             {
                 bool positive = U8() == 1;
                 var mag = new byte[16];
@@ -337,9 +337,9 @@ sealed class TdsWriter
         U8(t.Type);
         switch (t.Type)
         {
-            case T.DecimalN: U8(t.Len); U8(t.Prec); U8(t.Scale); break;
-            case T.NVarChar: U16(t.Len); Bytes(T.Collation); break;
-            case T.BigVarBin: U16(t.Len); break;
+            case TdsType.DecimalN: U8(t.Len); U8(t.Prec); U8(t.Scale); break;
+            case TdsType.NVarChar: U16(t.Len); Bytes(TdsType.Collation); break;
+            case TdsType.BigVarBin: U16(t.Len); break;
             default: U8(t.Len); break; // IntN, BitN, FltN, MoneyN, DateTimN, Guid
         }
     }
@@ -348,11 +348,11 @@ sealed class TdsWriter
     public void Value(TypeInfo t, object v)
     {
         if (v is DBNull) v = null;
-        if (v is DateTime dt0 && dt0 < new DateTime(1753, 1, 1) && t.Type == T.DateTimN) v = null; // zero dates
-        if (t.Type == T.NVarChar || t.Type == T.BigVarBin)
+        if (v is DateTime dt0 && dt0 < new DateTime(1753, 1, 1) && t.Type == TdsType.DateTimN) v = null; // zero dates
+        if (t.Type == TdsType.NVarChar || t.Type == TdsType.BigVarBin)
         {
             if (v == null) { I64(-1); return; }
-            byte[] b = t.Type == T.NVarChar ? Encoding.Unicode.GetBytes(Conv.ToStr(v)) : v as byte[] ?? Encoding.UTF8.GetBytes(Conv.ToStr(v));
+            byte[] b = t.Type == TdsType.NVarChar ? Encoding.Unicode.GetBytes(Conv.ToStr(v)) : v as byte[] ?? Encoding.UTF8.GetBytes(Conv.ToStr(v));
             I64(b.Length);
             if (b.Length > 0) { I32(b.Length); Bytes(b); }
             I32(0);
@@ -361,33 +361,33 @@ sealed class TdsWriter
         if (v == null) { U8(0); return; }
         switch (t.Type)
         {
-            case T.IntN:
+            case TdsType.IntN:
                 long n = t.Len == 8 ? Conv.ToLong(v) : Conv.ToInt(v);
                 U8(t.Len);
                 Span<byte> b = stackalloc byte[8];
                 BinaryPrimitives.WriteInt64LittleEndian(b, n);
                 Bytes(b[..t.Len]);
                 break;
-            case T.BitN: U8(1); U8(Conv.ToBool(v) ? 1 : 0); break;
-            case T.FltN:
+            case TdsType.BitN: U8(1); U8(Conv.ToBool(v) ? 1 : 0); break;
+            case TdsType.FltN:
                 double d = Conv.ToDouble(v);
                 if (t.Len == 4) { U8(4); I32(BitConverter.SingleToInt32Bits((float)d)); }
                 else { U8(8); I64(BitConverter.DoubleToInt64Bits(d)); }
                 break;
-            case T.MoneyN:
+            case TdsType.MoneyN:
                 long m = (long)Math.Round(Conv.ToDecimal(v) * 10000m);
                 U8(8); I32((int)(m >> 32)); I32((int)m);
                 break;
-            case T.DateTimN:
+            case TdsType.DateTimN:
             {
                 var dt = Conv.ToDateTime(v);
-                int days = (int)(dt.Date - T.Epoch1900).TotalDays;
+                int days = (int)(dt.Date - TdsType.Epoch1900).TotalDays;
                 int t300 = (int)(dt.TimeOfDay.Ticks / (double)TimeSpan.TicksPerMillisecond * 0.3 + 0.5);
                 if (t300 >= 25920000) { days++; t300 = 0; }
                 U8(8); I32(days); I32(t300);
                 break;
             }
-            case T.DecimalN:
+            case TdsType.DecimalN:
             {
                 decimal dec = Math.Round(Conv.ToDecimal(v), t.Scale, MidpointRounding.AwayFromZero);
                 int[] bits = decimal.GetBits(dec);
@@ -399,7 +399,7 @@ sealed class TdsWriter
                 U8(t.Len); U8(dec < 0 ? 0 : 1); Bytes(bytes);
                 break;
             }
-            case T.Guid: U8(16); Bytes((v is Guid g ? g : Guid.Parse(Conv.ToStr(v))).ToByteArray()); break;
+            case TdsType.Guid: U8(16); Bytes((v is Guid g ? g : Guid.Parse(Conv.ToStr(v))).ToByteArray()); break;
             default: throw new NotSupportedException($"writing TDS type 0x{t.Type:X2}");
         }
     }
