@@ -781,7 +781,7 @@ namespace DataLayer
         /// <returns></returns>
         public bool AtleastOneUserExist(int customerID)
         {
-            bool isUnique = false;
+            bool exists = false;
             SqlConnection conn = OpenConnection();
 
             try
@@ -794,7 +794,7 @@ namespace DataLayer
                 SqlDataReader dr = command.ExecuteReader();
                 if (dr.HasRows)
                 {
-                    isUnique = true;
+                    exists = true;
                 }
             }
             catch (Exception ex)
@@ -805,7 +805,7 @@ namespace DataLayer
             {
                 CloseConnection(conn);
             }
-            return isUnique;
+            return exists;
         }
         /// <summary>
         /// Check if the username customer pair is unique
@@ -871,7 +871,7 @@ namespace DataLayer
 
                         if (password == hashedPassword)
                         {
-                            isUnique = isUnique ? false : false;
+                            isUnique = false;
                         }
                     }
                 }
@@ -1037,7 +1037,7 @@ namespace DataLayer
 
                 try
                 {
-                    if (Regex.IsMatch(field, "^[A-Za-z_][A-Za-z0-9_]*$") && field.ToString().ToLower() != "userid" && field.ToString().ToLower() != "password" && field.ToString().ToLower() != "userguid")
+                    if (Regex.IsMatch(field, "^[A-Za-z_][A-Za-z0-9_]*$") && field.ToLower() != "userid" && field.ToLower() != "password" && field.ToLower() != "userguid")
                     {
                         using (SqlCommand cmdSQL = new SqlCommand("UPDATE [Users] SET " + field + " = @" + field + " WHERE UserID = @userId", conn))
                         {
@@ -1390,7 +1390,6 @@ namespace DataLayer
 
             SqlConnection conn = OpenConnection();
             DataSet ds = new DataSet();
-            LoginUserResponse user = new LoginUserResponse();
             try
             {
                 SqlCommand command = conn.CreateCommand();
@@ -1493,7 +1492,6 @@ namespace DataLayer
         public bool checkRoleExist(int userID, string role)
         {
             bool result = false;
-            DataSet ds = new DataSet();
             SqlConnection conn = OpenConnection();
 
             try
@@ -1503,8 +1501,8 @@ namespace DataLayer
                 command.CommandText = "[dbo].[IsUserInRole]";
                 command.Parameters.Add(new SqlParameter("UserID", userID));
                 command.Parameters.Add(new SqlParameter("RoleCode", role));
-                int resultTemp = Convert.ToInt16(command.ExecuteScalar());
-                if (resultTemp == 1) result = true;
+                int isInRole = Convert.ToInt16(command.ExecuteScalar());
+                if (isInRole == 1) result = true;
             }
             catch (Exception ex)
             {
@@ -1528,11 +1526,9 @@ namespace DataLayer
         public User forgotPassword(string username, int customerID)
         {
             User user = new User();
-            string newPassword = "";
 
-            Guid g = Guid.NewGuid();
-            string userGuid = g.ToString();
-            newPassword = Guid.NewGuid().ToString();
+            string userGuid = Guid.NewGuid().ToString();
+            string newPassword = Guid.NewGuid().ToString();
             string hashedPassword = GetHash(newPassword + userGuid);
 
             DataSet ds = new DataSet();
@@ -1670,8 +1666,7 @@ namespace DataLayer
                 }
                 if (currentAccountOldPassword != "")
                 {
-                    Guid g = Guid.NewGuid();
-                    string userGuid = g.ToString();
+                    string userGuid = Guid.NewGuid().ToString();
                     string hashedPassword = GetHash(password + userGuid);
                     try
                     {
@@ -1738,11 +1733,9 @@ namespace DataLayer
         public static string checkPassword(string password, string username)
         {
             string status = "";
-            Regex oRegxpass = new Regex(@"(?=.{6,})(?=.*[0-9])");
+            Regex passwordRegex = new Regex(@"(?=.{6,})(?=.*[0-9])");
 
-            bool passwordCheck = false;
-
-            passwordCheck = oRegxpass.IsMatch(password);
+            bool passwordCheck = passwordRegex.IsMatch(password);
 
             if (passwordCheck)
             {
@@ -1927,7 +1920,7 @@ namespace DataLayer
 
 
                 command.ExecuteNonQuery();
-                roleCode = Convert.IsDBNull(roleParam.Value) ? (string)null : (string)roleParam.Value;
+                roleCode = Convert.IsDBNull(roleParam.Value) ? null : (string)roleParam.Value;
             }
             catch (Exception ex)
             {
@@ -2001,9 +1994,9 @@ namespace DataLayer
                 int returnResult = Convert.ToInt32(command.ExecuteScalar());
                 if (returnResult > 0)
                 {
-                    string decriptedResult = Security.DecryptForAngular(ut.OldToken);
+                    string decryptedResult = Security.DecryptForAngular(ut.OldToken);
                     user.UserID = returnResult;
-                    user.CustomerID = Convert.ToInt32(decriptedResult.Split('-')[1]);
+                    user.CustomerID = Convert.ToInt32(decryptedResult.Split('-')[1]);
                 }
             }
             catch (Exception ex)
@@ -2322,7 +2315,7 @@ namespace DataLayer
 
         public Boolean UpdateRecipientEmailOTP(string Mobile, string Email, int OTP, int UserId)
         {
-            Boolean SenderID = false;
+            Boolean updated = false;
             SqlConnection conn = OpenConnection();
             try
             {
@@ -2333,7 +2326,7 @@ namespace DataLayer
                 cmd.Parameters.Add(new SqlParameter("Email", Email));
                 cmd.Parameters.Add(new SqlParameter("OTP", OTP));
                 cmd.Parameters.Add(new SqlParameter("UserId", UserId));
-                SenderID = cmd.ExecuteNonQuery() > 0;
+                updated = cmd.ExecuteNonQuery() > 0;
             }
             catch (Exception ex)
             {
@@ -2343,7 +2336,7 @@ namespace DataLayer
             {
                 CloseConnection(conn);
             }
-            return SenderID;
+            return updated;
         }
 
 
@@ -2355,7 +2348,7 @@ namespace DataLayer
         /// <returns></returns>
         public Boolean ValidateOTPFullFillment(int UserID, int OTP)
         {
-            Boolean Check = false;
+            Boolean isValid = false;
             int result;
             SqlConnection conn = OpenConnection();
             try
@@ -2371,7 +2364,7 @@ namespace DataLayer
                 else
                     result = Convert.ToInt16(resultTemp);
 
-                Check = result > 0;
+                isValid = result > 0;
 
             }
             catch (Exception ex)
@@ -2382,7 +2375,7 @@ namespace DataLayer
             {
                 CloseConnection(conn);
             }
-            return Check;
+            return isValid;
         }
         /// <summary>
         /// Recipient login by mobile
@@ -2424,7 +2417,7 @@ namespace DataLayer
         /// <returns></returns>
         public Boolean UpdateRecipientMobileLoginOTP(string Mobile, int OTP, int UserId)
         {
-            Boolean SenderID = false;
+            Boolean updated = false;
             SqlConnection conn = OpenConnection();
             try
             {
@@ -2434,7 +2427,7 @@ namespace DataLayer
                 cmd.Parameters.Add(new SqlParameter("Mobile", Mobile));
                 cmd.Parameters.Add(new SqlParameter("OTP", OTP));
                 cmd.Parameters.Add(new SqlParameter("UserId", UserId));
-                SenderID = cmd.ExecuteNonQuery() > 0;
+                updated = cmd.ExecuteNonQuery() > 0;
             }
             catch (Exception ex)
             {
@@ -2444,7 +2437,7 @@ namespace DataLayer
             {
                 CloseConnection(conn);
             }
-            return SenderID;
+            return updated;
         }
 
 
@@ -2457,7 +2450,7 @@ namespace DataLayer
         /// <returns></returns>
         public Boolean RecipientValidateMobileOTP(string Mobile, int OTP, int UserId)
         {
-            Boolean Check = false;
+            Boolean isValid = false;
             int result;
             SqlConnection conn = OpenConnection();
             try
@@ -2474,7 +2467,7 @@ namespace DataLayer
                 else
                     result = Convert.ToInt16(resultTemp);
 
-                Check = result > 0;
+                isValid = result > 0;
 
             }
             catch (Exception ex)
@@ -2485,7 +2478,7 @@ namespace DataLayer
             {
                 CloseConnection(conn);
             }
-            return Check;
+            return isValid;
         }
         /// <summary>
         /// Email Tracking details
@@ -2605,7 +2598,6 @@ namespace DataLayer
         public DataTable BulkEmailForNonActive()
         {
             SqlConnection conn = OpenConnection();
-            string result = string.Empty;
             DataTable dt = new DataTable();
 
             try
@@ -2632,7 +2624,6 @@ namespace DataLayer
         public DataTable UpdateOrderStatus()
         {
             SqlConnection conn = OpenConnection();
-            string result = string.Empty;
             DataTable dt = new DataTable();
 
             try
@@ -2659,8 +2650,7 @@ namespace DataLayer
         public DataSet BulkEMailOrderStatus()
         {
             SqlConnection conn = OpenConnection();
-            string result = string.Empty;
-            DataSet dt = new DataSet();
+            DataSet ds = new DataSet();
 
             try
             {
@@ -2669,7 +2659,7 @@ namespace DataLayer
                 cmd.CommandText = "[dbo].[BulkEMailOrderStatus]";
                 SqlDataAdapter da = new SqlDataAdapter();
                 da.SelectCommand = cmd;
-                da.Fill(dt);
+                da.Fill(ds);
 
             }
             catch (Exception ex)
@@ -2680,7 +2670,7 @@ namespace DataLayer
             {
                 CloseConnection(conn);
             }
-            return dt;
+            return ds;
         }
 
         public bool CustomerPlanValidation(int? CustomerID, string CreationTypeCategory)
@@ -2688,7 +2678,7 @@ namespace DataLayer
             SqlConnection conn = OpenConnection();
             bool Result;
             DataTable dt = new DataTable();
-            int? ContSum = null;
+            int? userCounts = null;
             try
             {
                 SqlCommand cmd = conn.CreateCommand();
@@ -2704,10 +2694,10 @@ namespace DataLayer
 
                 cmd.ExecuteNonQuery();
 
-                ContSum = Convert.IsDBNull(UserCountsparam.Value) ? (int?)null : (int)UserCountsparam.Value;
+                userCounts = Convert.IsDBNull(UserCountsparam.Value) ? (int?)null : (int)UserCountsparam.Value;
 
 
-                int count = ContSum ?? 0;
+                int count = userCounts ?? 0;
                 if (count > 0)
                 {
                     Result = true;
