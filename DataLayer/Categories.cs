@@ -359,40 +359,40 @@ namespace DataLayer
             List<Category> allcategories = new List<Category>();
             foreach (DataRow row in ds.Tables["Categories"].Rows)
             {
-                int? tempID = null;
+                int? rowParentID = null;
 
                 // For a customer view of categories the customer did not create, the hierarchy
                 // follows WebShopParentID. Otherwise it follows the global ParentID.
                 if (customerID != null && !customerCreatedCategories)
                 {
-                    tempID = row["WebShopParentID"] != DBNull.Value ? (int?)row["WebShopParentID"] : null;
+                    rowParentID = row["WebShopParentID"] != DBNull.Value ? (int?)row["WebShopParentID"] : null;
                 }
                 else
                 {
-                    tempID = row["ParentID"] != DBNull.Value ? (int?)row["ParentID"] : null;
+                    rowParentID = row["ParentID"] != DBNull.Value ? (int?)row["ParentID"] : null;
                 }
                 
                 // Only at the root level of a child shop: a category whose parent is not among the
                 // returned rows is promoted to a root. Without this it would never match any level
                 // and would silently disappear. For example, if parent 12 was filtered out,
                 // category 30 with parent 12 is shown as a top-level category.
-                if (parentID == null && childCustomerID != null && customerID != null && tempID != null)
+                if (parentID == null && childCustomerID != null && customerID != null && rowParentID != null)
                 {
-                    if (ds.Tables["Categories"].Select(string.Format("CategoryID = {0}", tempID.Value)).Length == 0)
+                    if (ds.Tables["Categories"].Select(string.Format("CategoryID = {0}", rowParentID.Value)).Length == 0)
                     {
-                        tempID = null;
+                        rowParentID = null;
                     }
                 }
 
                 // Both values are int?, so two nulls compare equal. That is how root rows match
                 // when parentID is null.
-                if (tempID == parentID)
+                if (rowParentID == parentID)
                 {
                     category = new Category
                     {
                         CategoryID = (int)row["CategoryID"],
                         Name = row["CategoryName"].ToString(),
-                        ParentID = tempID,
+                        ParentID = rowParentID,
                         IconURL = row["IconName"] == DBNull.Value ? null : ConfigurationManager.AppSettings["FilesURL40"] + "/CategoryImages/" + (string)row["IconName"]
                     };
                     if (!isWebShop)
@@ -537,56 +537,53 @@ namespace DataLayer
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[CreateCategory]";
-                if (1 == 1)
+                //Add table-valued parameters
+                DataTable tvpc = new DataTable("Category");
+                tvpc.Columns.Add("CategoryID");
+                tvpc.Columns.Add("ParentID");
+                tvpc.Columns.Add("CustomerID");
+                tvpc.Columns.Add("ImageName");
+                tvpc.Columns.Add("IconName");
+                tvpc.Columns.Add("SupplierID");
+                tvpc.Columns.Add("SupplierCategoryID");
+                tvpc.Columns.Add("isDeleted");
+                tvpc.Columns.Add("Action");
+                // The CategoryID is null because the procedure assigns it. A null isDeleted is
+                // sent as 0, so new categories default to not deleted.
+                tvpc.Rows.Add(null, category.ParentID, category.CustomerID, Utils.EmptyString2DBNull(category.ImageName), Utils.EmptyString2DBNull(category.IconName),
+                    category.SupplierID, Utils.EmptyString2DBNull(category.SupplierCategoryID), category.isDeleted == null ? (object)0 : category.isDeleted,  "insert");
+                SqlParameter tvp_cparam = cmd.Parameters.AddWithValue("CategoryTableParameter", tvpc);
+                tvp_cparam.SqlDbType = SqlDbType.Structured;
+                if (category.Translations != null)
                 {
-                    //Add table-valued parameters
-                    DataTable tvpc = new DataTable("Category");
-                    tvpc.Columns.Add("CategoryID");
-                    tvpc.Columns.Add("ParentID");
-                    tvpc.Columns.Add("CustomerID");
-                    tvpc.Columns.Add("ImageName");
-                    tvpc.Columns.Add("IconName");
-                    tvpc.Columns.Add("SupplierID");
-                    tvpc.Columns.Add("SupplierCategoryID");
-                    tvpc.Columns.Add("isDeleted");
-                    tvpc.Columns.Add("Action");
-                    // The CategoryID is null because the procedure assigns it. A null isDeleted is
-                    // sent as 0, so new categories default to not deleted.
-                    tvpc.Rows.Add(null, category.ParentID, category.CustomerID, Utils.EmptyString2DBNull(category.ImageName), Utils.EmptyString2DBNull(category.IconName),
-                        category.SupplierID, Utils.EmptyString2DBNull(category.SupplierCategoryID), category.isDeleted == null ? (object)0 : category.isDeleted,  "insert");
-                    SqlParameter tvp_cparam = cmd.Parameters.AddWithValue("CategoryTableParameter", tvpc);
-                    tvp_cparam.SqlDbType = SqlDbType.Structured;
-                    if (category.Translations != null)
+                    DataTable tvpt = new DataTable("Translations");
+                    tvpt.Columns.Add("TranslationID");
+                    tvpt.Columns.Add("LanguageID");
+                    tvpt.Columns.Add("LanguageCode");
+                    tvpt.Columns.Add("ObjectID");
+                    tvpt.Columns.Add("ObjectType");
+                    tvpt.Columns.Add("PropertyName");
+                    tvpt.Columns.Add("PropertyValue");
+                    tvpt.Columns.Add("ParentUID");
+                    tvpt.Columns.Add("Action");
+                    foreach (Translation translation in category.Translations)
                     {
-                        DataTable tvpt = new DataTable("Translations");
-                        tvpt.Columns.Add("TranslationID");
-                        tvpt.Columns.Add("LanguageID");
-                        tvpt.Columns.Add("LanguageCode");
-                        tvpt.Columns.Add("ObjectID");
-                        tvpt.Columns.Add("ObjectType");
-                        tvpt.Columns.Add("PropertyName");
-                        tvpt.Columns.Add("PropertyValue");
-                        tvpt.Columns.Add("ParentUID");
-                        tvpt.Columns.Add("Action");
-                        foreach (Translation translation in category.Translations)
-                        {
-                            // ObjectID is left null because the category ID does not exist yet.
-                            // The procedure must link these translations to the row it inserts.
-                            tvpt.Rows.Add(null, translation.LanguageID, translation.LanguageCode, null, "Categories", translation.PropertyName,
-                                Utils.EmptyString2DBNull(translation.PropertyValue), null, "insert");
-                        }
-                        SqlParameter tvp_pparam = cmd.Parameters.AddWithValue("TranslationsTableParameter", tvpt);
-                        tvp_pparam.SqlDbType = SqlDbType.Structured;
+                        // ObjectID is left null because the category ID does not exist yet.
+                        // The procedure must link these translations to the row it inserts.
+                        tvpt.Rows.Add(null, translation.LanguageID, translation.LanguageCode, null, "Categories", translation.PropertyName,
+                            Utils.EmptyString2DBNull(translation.PropertyValue), null, "insert");
                     }
+                    SqlParameter tvp_tparam = cmd.Parameters.AddWithValue("TranslationsTableParameter", tvpt);
+                    tvp_tparam.SqlDbType = SqlDbType.Structured;
                 }
 
                 //to get the new CategoryID
-                SqlParameter paramProductID = cmd.Parameters.Add(new SqlParameter("CategoryID", SqlDbType.Int));
-                paramProductID.Direction = ParameterDirection.Output;
+                SqlParameter paramCategoryID = cmd.Parameters.Add(new SqlParameter("CategoryID", SqlDbType.Int));
+                paramCategoryID.Direction = ParameterDirection.Output;
                 cmd.ExecuteNonQuery();
                 // The result is null when the procedure sets no output ID. Callers must treat null
                 // as a failed insert.
-                categoryID = Convert.IsDBNull(paramProductID.Value) ? null : (int?)paramProductID.Value;
+                categoryID = Convert.IsDBNull(paramCategoryID.Value) ? null : (int?)paramCategoryID.Value;
             }
             catch (Exception e)
             {
@@ -614,49 +611,46 @@ namespace DataLayer
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[UpdateCategory]";
-                if (1 == 1)
+                //Add table-valued parameters
+                DataTable tvpc = new DataTable("Category");
+                tvpc.Columns.Add("CategoryID");
+                tvpc.Columns.Add("ParentID");
+                tvpc.Columns.Add("CustomerID");
+                tvpc.Columns.Add("ImageName");
+                tvpc.Columns.Add("IconName");
+                tvpc.Columns.Add("SupplierID");
+                tvpc.Columns.Add("SupplierCategoryID");
+                tvpc.Columns.Add("isDeleted");
+                tvpc.Columns.Add("Action");
+                // Unlike create, isDeleted is sent as given, possibly null. The row action
+                // comes from category.Action lowercased, so enum member names must match what
+                // the procedure expects.
+                tvpc.Rows.Add(categoryID, category.ParentID, category.CustomerID, Utils.EmptyString2DBNull(category.ImageName), 
+                    Utils.EmptyString2DBNull(category.IconName), category.SupplierID, Utils.EmptyString2DBNull(category.SupplierCategoryID), 
+                    category.isDeleted, category.Action.ToString().ToLower());
+                SqlParameter tvp_cparam = cmd.Parameters.AddWithValue("CategoryTableParameter", tvpc);
+                tvp_cparam.SqlDbType = SqlDbType.Structured;
+                if (category.Translations != null)
                 {
-                    //Add table-valued parameters
-                    DataTable tvpc = new DataTable("Category");
-                    tvpc.Columns.Add("CategoryID");
-                    tvpc.Columns.Add("ParentID");
-                    tvpc.Columns.Add("CustomerID");
-                    tvpc.Columns.Add("ImageName");
-                    tvpc.Columns.Add("IconName");
-                    tvpc.Columns.Add("SupplierID");
-                    tvpc.Columns.Add("SupplierCategoryID");
-                    tvpc.Columns.Add("isDeleted");
-                    tvpc.Columns.Add("Action");
-                    // Unlike create, isDeleted is sent as given, possibly null. The row action
-                    // comes from category.Action lowercased, so enum member names must match what
-                    // the procedure expects.
-                    tvpc.Rows.Add(categoryID, category.ParentID, category.CustomerID, Utils.EmptyString2DBNull(category.ImageName), 
-                        Utils.EmptyString2DBNull(category.IconName), category.SupplierID, Utils.EmptyString2DBNull(category.SupplierCategoryID), 
-                        category.isDeleted, category.Action.ToString().ToLower());
-                    SqlParameter tvp_cparam = cmd.Parameters.AddWithValue("CategoryTableParameter", tvpc);
-                    tvp_cparam.SqlDbType = SqlDbType.Structured;
-                    if (category.Translations != null)
+                    DataTable tvpt = new DataTable("Translations");
+                    tvpt.Columns.Add("TranslationID");
+                    tvpt.Columns.Add("LanguageID");
+                    tvpt.Columns.Add("LanguageCode");
+                    tvpt.Columns.Add("ObjectID");
+                    tvpt.Columns.Add("ObjectType");
+                    tvpt.Columns.Add("PropertyName");
+                    tvpt.Columns.Add("PropertyValue");
+                    tvpt.Columns.Add("ParentUID");
+                    tvpt.Columns.Add("Action");
+                    foreach (Translation translation in category.Translations)
                     {
-                        DataTable tvpt = new DataTable("Translations");
-                        tvpt.Columns.Add("TranslationID");
-                        tvpt.Columns.Add("LanguageID");
-                        tvpt.Columns.Add("LanguageCode");
-                        tvpt.Columns.Add("ObjectID");
-                        tvpt.Columns.Add("ObjectType");
-                        tvpt.Columns.Add("PropertyName");
-                        tvpt.Columns.Add("PropertyValue");
-                        tvpt.Columns.Add("ParentUID");
-                        tvpt.Columns.Add("Action");
-                        foreach (Translation translation in category.Translations)
-                        {
-                            // Each translation carries its own lowercased Action, so one call can
-                            // mix inserts, updates and deletes.
-                            tvpt.Rows.Add(translation.TranslationID, translation.LanguageID, translation.LanguageCode, categoryID, "Categories", translation.PropertyName,
-                                Utils.EmptyString2DBNull(translation.PropertyValue), null, translation.Action.ToString().ToLower());
-                        }
-                        SqlParameter tvp_pparam = cmd.Parameters.AddWithValue("TranslationsTableParameter", tvpt);
-                        tvp_pparam.SqlDbType = SqlDbType.Structured;
+                        // Each translation carries its own lowercased Action, so one call can
+                        // mix inserts, updates and deletes.
+                        tvpt.Rows.Add(translation.TranslationID, translation.LanguageID, translation.LanguageCode, categoryID, "Categories", translation.PropertyName,
+                            Utils.EmptyString2DBNull(translation.PropertyValue), null, translation.Action.ToString().ToLower());
                     }
+                    SqlParameter tvp_tparam = cmd.Parameters.AddWithValue("TranslationsTableParameter", tvpt);
+                    tvp_tparam.SqlDbType = SqlDbType.Structured;
                 }
                 cmd.ExecuteNonQuery();
                 result = true;
@@ -778,10 +772,10 @@ namespace DataLayer
         /// </summary>
         public List<Product_Category> ProcessProductDataRows(IEnumerable<DataRow> rows)
         {
-            List<Product_Category> ListProdcutCategories = new List<Product_Category>();
+            List<Product_Category> productCategories = new List<Product_Category>();
             foreach (DataRow row in rows)
             {
-                ListProdcutCategories.Add(new Product_Category()
+                productCategories.Add(new Product_Category()
                 {
                     CategoryID = (int)row["CategoryID"],
                     Name = row["CategoryName"] == DBNull.Value ? null : row["CategoryName"].ToString(),
@@ -790,21 +784,21 @@ namespace DataLayer
                     CustomerName = row["CustomerName"] == DBNull.Value ? "LINK Network Platform" : row["CustomerName"].ToString()
                 });
             }
-            return ListProdcutCategories;
+            return productCategories;
         }
 
         public List<Product_Category> ProcessProductDataRowsForWebshop(IEnumerable<DataRow> rows)
         {
-            List<Product_Category> ListProdcutCategories = new List<Product_Category>();
+            List<Product_Category> productCategories = new List<Product_Category>();
             foreach (DataRow row in rows)
             {
-                ListProdcutCategories.Add(new Product_Category()
+                productCategories.Add(new Product_Category()
                 {
                     CategoryID = (int)row["CategoryID"],
                     Name = row["CategoryName"] == DBNull.Value ? null : row["CategoryName"].ToString()
                 });
             }
-            return ListProdcutCategories;
+            return productCategories;
         }
 
 
@@ -824,7 +818,7 @@ namespace DataLayer
                 cmd.ExecuteNonQuery();
                 // A return value of 0 means no mapping exists and becomes null. Category ID 0
                 // therefore can never be returned.
-                categoryID = (int)paramResult.Value != 0 ? (int?)paramResult.Value : (int?) null;
+                categoryID = (int)paramResult.Value != 0 ? (int?)paramResult.Value : null;
 
             }
             catch (Exception e)
@@ -1012,32 +1006,32 @@ namespace DataLayer
             List<Category> allcategories = new List<Category>();
             foreach (DataRow row in ds.Tables["Categories"].Rows)
             {
-                int? tempID = null;
+                int? rowParentID = null;
 
                 if (customerID != null && !customerCreatedCategories)
                 {
-                    tempID = row["WebShopParentID"] != DBNull.Value ? (int?)row["WebShopParentID"] : null;
+                    rowParentID = row["WebShopParentID"] != DBNull.Value ? (int?)row["WebShopParentID"] : null;
                 }
                 else
                 {
-                    tempID = row["ParentID"] != DBNull.Value ? (int?)row["ParentID"] : null;
+                    rowParentID = row["ParentID"] != DBNull.Value ? (int?)row["ParentID"] : null;
                 }
 
-                if (parentID == null && childCustomerID != null && customerID != null && tempID != null)
+                if (parentID == null && childCustomerID != null && customerID != null && rowParentID != null)
                 {
-                    if (ds.Tables["Categories"].Select(string.Format("CategoryID = {0}", tempID.Value)).Length == 0)
+                    if (ds.Tables["Categories"].Select(string.Format("CategoryID = {0}", rowParentID.Value)).Length == 0)
                     {
-                        tempID = null;
+                        rowParentID = null;
                     }
                 }
 
-                if (tempID == parentID)
+                if (rowParentID == parentID)
                 {
                     category = new Category
                     {
                         CategoryID = (int)row["CategoryID"],
                         Name = row["CategoryName"].ToString(),
-                        ParentID = tempID,
+                        ParentID = rowParentID,
                         IconURL = row["IconName"] == DBNull.Value ? null : ConfigurationManager.AppSettings["FilesURL40"] + "/CategoryImages/" + (string)row["IconName"],
                         ProductsCount = (int)row["ProductsMainCount"] + (int)row["ProductsSubcategoriesCount"],
                         TotalItemsCount = ds.Tables["Categories"].Columns.Contains("TotalItemsCount") ? (int)row["TotalItemsCount"] : 0
@@ -1135,21 +1129,18 @@ namespace DataLayer
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[InsertVoucher_Category]";
-                if (1 == 1)
-                {
-                    // Null fields are not sent at all, so the procedure's parameter defaults apply
-                    // to them.
-                    if(respObj.id != null) { cmd.Parameters.Add(new SqlParameter("id", respObj.id)); }
-                    if(respObj.external_id!= null) { cmd.Parameters.Add(new SqlParameter("external_id", respObj.external_id)); }
-                    if(respObj.parent_external_id != null) { cmd.Parameters.Add(new SqlParameter("parent_external_id", respObj.parent_external_id)); }
-                    if(respObj.url != null) { cmd.Parameters.Add(new SqlParameter("url", respObj.url)); }
-                    if(respObj.name != null) { cmd.Parameters.Add(new SqlParameter("name", respObj.name)); }
-                    if(respObj.description != null) { cmd.Parameters.Add(new SqlParameter("description", respObj.description)); }
-                    if(respObj.category_image != null) { cmd.Parameters.Add(new SqlParameter("category_image", respObj.category_image)); }
-                    if(respObj.category_thumbnail != null) { cmd.Parameters.Add(new SqlParameter("category_thumbnail", respObj.category_thumbnail)); }
-                    if(respObj.source != null) { cmd.Parameters.Add(new SqlParameter("source", respObj.source)); }
-                    cmd.ExecuteNonQuery();
-                }
+                // Null fields are not sent at all, so the procedure's parameter defaults apply
+                // to them.
+                if(respObj.id != null) { cmd.Parameters.Add(new SqlParameter("id", respObj.id)); }
+                if(respObj.external_id!= null) { cmd.Parameters.Add(new SqlParameter("external_id", respObj.external_id)); }
+                if(respObj.parent_external_id != null) { cmd.Parameters.Add(new SqlParameter("parent_external_id", respObj.parent_external_id)); }
+                if(respObj.url != null) { cmd.Parameters.Add(new SqlParameter("url", respObj.url)); }
+                if(respObj.name != null) { cmd.Parameters.Add(new SqlParameter("name", respObj.name)); }
+                if(respObj.description != null) { cmd.Parameters.Add(new SqlParameter("description", respObj.description)); }
+                if(respObj.category_image != null) { cmd.Parameters.Add(new SqlParameter("category_image", respObj.category_image)); }
+                if(respObj.category_thumbnail != null) { cmd.Parameters.Add(new SqlParameter("category_thumbnail", respObj.category_thumbnail)); }
+                if(respObj.source != null) { cmd.Parameters.Add(new SqlParameter("source", respObj.source)); }
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -1169,15 +1160,11 @@ namespace DataLayer
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[InsertVoucher_Brand]";
-                bool nonnullfields = true;
-                if (1 == 1)
-                {
-                    cmd.Parameters.Add(new SqlParameter("id", id));
-                    if (brand_name != null) { cmd.Parameters.Add(new SqlParameter("brand_name", brand_name)); }
-                    if (type != null) { cmd.Parameters.Add(new SqlParameter("type", type)); }
-                    if (created != null) { cmd.Parameters.Add(new SqlParameter("created", created)); }
-                    cmd.ExecuteNonQuery();
-                }
+                cmd.Parameters.Add(new SqlParameter("id", id));
+                if (brand_name != null) { cmd.Parameters.Add(new SqlParameter("brand_name", brand_name)); }
+                if (type != null) { cmd.Parameters.Add(new SqlParameter("type", type)); }
+                if (created != null) { cmd.Parameters.Add(new SqlParameter("created", created)); }
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -1198,36 +1185,33 @@ namespace DataLayer
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[InsertVoucher_Product]";
-                if (1 == 1)
-                {
-                    if(respObj.id != null) { cmd.Parameters.Add(new SqlParameter("id", respObj.id)); }
-                    if(respObj.external_product_id != null) { cmd.Parameters.Add(new SqlParameter("external_product_id", respObj.external_product_id)); }
-                    if(respObj.external_parent_product_id != null) { cmd.Parameters.Add(new SqlParameter("external_parent_product_id", respObj.external_parent_product_id)); }
-                    if(respObj.category != null) { cmd.Parameters.Add(new SqlParameter("category", respObj.category)); }
-                    if(respObj.sku != null) { cmd.Parameters.Add(new SqlParameter("sku", respObj.sku)); }
-                    if(respObj.name != null) { cmd.Parameters.Add(new SqlParameter("name", respObj.name)); }
-                    if(respObj.description != null) { cmd.Parameters.Add(new SqlParameter("description", respObj.description)); }
-                    if(respObj.TYPE != null) { cmd.Parameters.Add(new SqlParameter("TYPE", respObj.TYPE)); }
-                    if(respObj.brandName != null) { cmd.Parameters.Add(new SqlParameter("brandName", respObj.brandName)); }
-                    if(respObj.currency_code != null) { cmd.Parameters.Add(new SqlParameter("currency_code", respObj.currency_code)); }
-                    if(respObj.currency_symbol != null) { cmd.Parameters.Add(new SqlParameter("currency_symbol", respObj.currency_symbol)); }
-                    if(respObj.url != null) { cmd.Parameters.Add(new SqlParameter("url", respObj.url)); }
-                    if(respObj.minPrice != null) { cmd.Parameters.Add(new SqlParameter("minPrice", respObj.minPrice)); }
-                    if(respObj.maxPrice != null) { cmd.Parameters.Add(new SqlParameter("maxPrice", respObj.maxPrice)); }
-                    if(respObj.thumbnail != null) { cmd.Parameters.Add(new SqlParameter("thumbnail", respObj.thumbnail)); }
-                    if(respObj.mobile != null) { cmd.Parameters.Add(new SqlParameter("mobile", respObj.mobile)); }
-                    // The model property basee is sent as the procedure parameter "base".
-                    if(respObj.basee != null) { cmd.Parameters.Add(new SqlParameter("base", respObj.basee)); }
-                    if(respObj.small != null) { cmd.Parameters.Add(new SqlParameter("small", respObj.small)); }
-                    // The tnc value is sent under the parameter name "expiry".
-                    if(respObj.tnc != null) { cmd.Parameters.Add(new SqlParameter("expiry", respObj.tnc)); }
-                    if(respObj.price!= null) { cmd.Parameters.Add(new SqlParameter("price", respObj.price)); }
-                    if(respObj.discount != null) { cmd.Parameters.Add(new SqlParameter("discount", respObj.discount)); }
-                    if(respObj.gst != null) { cmd.Parameters.Add(new SqlParameter("gst", respObj.gst)); }
-                    if(respObj.parent_brandName != null) { cmd.Parameters.Add(new SqlParameter("parent_brandName", respObj.parent_brandName)); }
-                    if(respObj.ProductID!=null) { cmd.Parameters.Add(new SqlParameter("ProductID", respObj.ProductID)); }
-                    cmd.ExecuteNonQuery();
-                }
+                if(respObj.id != null) { cmd.Parameters.Add(new SqlParameter("id", respObj.id)); }
+                if(respObj.external_product_id != null) { cmd.Parameters.Add(new SqlParameter("external_product_id", respObj.external_product_id)); }
+                if(respObj.external_parent_product_id != null) { cmd.Parameters.Add(new SqlParameter("external_parent_product_id", respObj.external_parent_product_id)); }
+                if(respObj.category != null) { cmd.Parameters.Add(new SqlParameter("category", respObj.category)); }
+                if(respObj.sku != null) { cmd.Parameters.Add(new SqlParameter("sku", respObj.sku)); }
+                if(respObj.name != null) { cmd.Parameters.Add(new SqlParameter("name", respObj.name)); }
+                if(respObj.description != null) { cmd.Parameters.Add(new SqlParameter("description", respObj.description)); }
+                if(respObj.TYPE != null) { cmd.Parameters.Add(new SqlParameter("TYPE", respObj.TYPE)); }
+                if(respObj.brandName != null) { cmd.Parameters.Add(new SqlParameter("brandName", respObj.brandName)); }
+                if(respObj.currency_code != null) { cmd.Parameters.Add(new SqlParameter("currency_code", respObj.currency_code)); }
+                if(respObj.currency_symbol != null) { cmd.Parameters.Add(new SqlParameter("currency_symbol", respObj.currency_symbol)); }
+                if(respObj.url != null) { cmd.Parameters.Add(new SqlParameter("url", respObj.url)); }
+                if(respObj.minPrice != null) { cmd.Parameters.Add(new SqlParameter("minPrice", respObj.minPrice)); }
+                if(respObj.maxPrice != null) { cmd.Parameters.Add(new SqlParameter("maxPrice", respObj.maxPrice)); }
+                if(respObj.thumbnail != null) { cmd.Parameters.Add(new SqlParameter("thumbnail", respObj.thumbnail)); }
+                if(respObj.mobile != null) { cmd.Parameters.Add(new SqlParameter("mobile", respObj.mobile)); }
+                // The model property basee is sent as the procedure parameter "base".
+                if(respObj.basee != null) { cmd.Parameters.Add(new SqlParameter("base", respObj.basee)); }
+                if(respObj.small != null) { cmd.Parameters.Add(new SqlParameter("small", respObj.small)); }
+                // The tnc value is sent under the parameter name "expiry".
+                if(respObj.tnc != null) { cmd.Parameters.Add(new SqlParameter("expiry", respObj.tnc)); }
+                if(respObj.price!= null) { cmd.Parameters.Add(new SqlParameter("price", respObj.price)); }
+                if(respObj.discount != null) { cmd.Parameters.Add(new SqlParameter("discount", respObj.discount)); }
+                if(respObj.gst != null) { cmd.Parameters.Add(new SqlParameter("gst", respObj.gst)); }
+                if(respObj.parent_brandName != null) { cmd.Parameters.Add(new SqlParameter("parent_brandName", respObj.parent_brandName)); }
+                if(respObj.ProductID!=null) { cmd.Parameters.Add(new SqlParameter("ProductID", respObj.ProductID)); }
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -1248,15 +1232,11 @@ namespace DataLayer
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[InsertbrandproductMapping]";
-                bool nonnullfields = true;
-                if (1 == 1)
-                {
-                    cmd.Parameters.Add(new SqlParameter("id", id));
-                    if (brand_id != null) { cmd.Parameters.Add(new SqlParameter("brand_id", brand_id)); }
-                    if (product_id != null) { cmd.Parameters.Add(new SqlParameter("product_id", product_id)); }
-                    if (created != null) { cmd.Parameters.Add(new SqlParameter("created", created)); }
-                    cmd.ExecuteNonQuery();
-                }
+                cmd.Parameters.Add(new SqlParameter("id", id));
+                if (brand_id != null) { cmd.Parameters.Add(new SqlParameter("brand_id", brand_id)); }
+                if (product_id != null) { cmd.Parameters.Add(new SqlParameter("product_id", product_id)); }
+                if (created != null) { cmd.Parameters.Add(new SqlParameter("created", created)); }
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -1275,15 +1255,11 @@ namespace DataLayer
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[InsertCategoryProductMapping]";
-                bool nonnullfields = true;
-                if (1 == 1)
-                {
-                    cmd.Parameters.Add(new SqlParameter("id", id));
-                    if (category_id != null) { cmd.Parameters.Add(new SqlParameter("category_id", category_id)); }
-                    if (product_id != null) { cmd.Parameters.Add(new SqlParameter("product_id", product_id)); }
-                    if (created != null) { cmd.Parameters.Add(new SqlParameter("created", created)); }
-                    cmd.ExecuteNonQuery();
-                }
+                cmd.Parameters.Add(new SqlParameter("id", id));
+                if (category_id != null) { cmd.Parameters.Add(new SqlParameter("category_id", category_id)); }
+                if (product_id != null) { cmd.Parameters.Add(new SqlParameter("product_id", product_id)); }
+                if (created != null) { cmd.Parameters.Add(new SqlParameter("created", created)); }
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -1503,11 +1479,7 @@ namespace DataLayer
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[GetOrderedDetails]";
-                bool nonnullfields = true;
-                if (1 == 1)
-                {
-                    cmd.Parameters.Add(new SqlParameter("OrderId", OrderId));
-                }
+                cmd.Parameters.Add(new SqlParameter("OrderId", OrderId));
 
                 using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                 {
@@ -1527,23 +1499,18 @@ namespace DataLayer
 
         public void InsertOrderResponse(int OrderId, string Responses,string Request)
         {
-            DataTable dt = new DataTable();
             SqlConnection conn = OpenConnection();
             try
             {
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[InsertOrderResponse]";
-                bool nonnullfields = true;
-                if (1 == 1)
-                {
-                    cmd.Parameters.Add(new SqlParameter("OrderId", OrderId));
-                    // Null response or request text is omitted, and the procedure's defaults
-                    // apply.
-                    if (Responses != null) { cmd.Parameters.Add(new SqlParameter("Responses", Responses)); }
-                    if (Request != null) { cmd.Parameters.Add(new SqlParameter("Request", Request)); }
-                    cmd.ExecuteNonQuery();
-                }
+                cmd.Parameters.Add(new SqlParameter("OrderId", OrderId));
+                // Null response or request text is omitted, and the procedure's defaults
+                // apply.
+                if (Responses != null) { cmd.Parameters.Add(new SqlParameter("Responses", Responses)); }
+                if (Request != null) { cmd.Parameters.Add(new SqlParameter("Request", Request)); }
+                cmd.ExecuteNonQuery();
             }
             catch (Exception e)
             {
@@ -1593,11 +1560,7 @@ namespace DataLayer
                 SqlCommand cmd = conn.CreateCommand();
                 cmd.CommandType = CommandType.StoredProcedure;
                 cmd.CommandText = "[dbo].[GetGiftingDetails]";
-                bool nonnullfields = true;
-                if (1 == 1)
-                {
-                    cmd.Parameters.Add(new SqlParameter("ShoppingCartID", ShoppingCartID));
-                }
+                cmd.Parameters.Add(new SqlParameter("ShoppingCartID", ShoppingCartID));
 
                 using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                 {

@@ -791,7 +791,7 @@ namespace DataLayer
             // This check runs before OpenConnection, so a null input never acquires a connection.
             if (email == null)
                 return null;
-            int? refId = null;
+            int? newEmailID = null;
 
             SqlConnection sqlConnection = OpenConnection();
             try
@@ -839,12 +839,12 @@ namespace DataLayer
 
                 // The procedure returns the new row's id through this output parameter. It is read
                 // only after ExecuteNonQuery, and a NULL output comes back as null.
-                SqlParameter refId1 = sqlCommand.Parameters.Add(new SqlParameter("EmailID", SqlDbType.Int));
-                refId1.Direction = ParameterDirection.Output;
+                SqlParameter paramEmailID = sqlCommand.Parameters.Add(new SqlParameter("EmailID", SqlDbType.Int));
+                paramEmailID.Direction = ParameterDirection.Output;
 
                 sqlCommand.ExecuteNonQuery();
 
-                refId = refId1.Value == DBNull.Value ? new int?() : (int?)refId1.Value;
+                newEmailID = paramEmailID.Value == DBNull.Value ? new int?() : (int?)paramEmailID.Value;
 
             }
             catch (Exception ex)
@@ -856,7 +856,7 @@ namespace DataLayer
                 CloseConnection(sqlConnection);
             }
 
-            return refId;
+            return newEmailID;
 
         }
 
@@ -1010,7 +1010,7 @@ namespace DataLayer
         /// </summary>
         public int? getEmailsNo(int userID, string userType, string status)
         {
-            int? num = null;
+            int? emailCount = null;
 
             SqlConnection sqlConnection = OpenConnection();
             try
@@ -1021,12 +1021,12 @@ namespace DataLayer
                 sqlCommand.Parameters.Add(new SqlParameter("Status", status));
                 sqlCommand.Parameters.Add(new SqlParameter("UserID", userID));
                 sqlCommand.Parameters.Add(new SqlParameter("UserType", userType));
-                SqlParameter n = sqlCommand.Parameters.Add(new SqlParameter("Num", SqlDbType.Int));
-                n.Direction = ParameterDirection.Output;
+                SqlParameter numParam = sqlCommand.Parameters.Add(new SqlParameter("Num", SqlDbType.Int));
+                numParam.Direction = ParameterDirection.Output;
                 sqlCommand.ExecuteNonQuery();
                 // Convert.IsDBNull guards the cast, so a NULL count comes back as null rather than
                 // throwing.
-                num = Convert.IsDBNull(n.Value) ? new int?() : (int?)n.Value;
+                emailCount = Convert.IsDBNull(numParam.Value) ? new int?() : (int?)numParam.Value;
             }
             catch (Exception ex)
             {
@@ -1037,7 +1037,7 @@ namespace DataLayer
                 CloseConnection(sqlConnection);
             }
 
-            return num;
+            return emailCount;
         }
 
         /// <summary>
@@ -1046,7 +1046,7 @@ namespace DataLayer
         /// </summary>
         public UnreadMessages getNumberOfUnreadMessages(int? customerID, bool? includeChildCustomers)
         {
-            UnreadMessages unreadMssgs = new UnreadMessages();
+            UnreadMessages unreadMessages = new UnreadMessages();
 
             SqlConnection sqlConnection = OpenConnection();
             try
@@ -1058,27 +1058,27 @@ namespace DataLayer
                 // defaults apply.
                 if (customerID != null)
                     sqlCommand.Parameters.Add(new SqlParameter("CustomerID", customerID));
-                SqlParameter n = sqlCommand.Parameters.Add(new SqlParameter("UnreadMessages", SqlDbType.Int));
-                n.Direction = ParameterDirection.Output;
-                SqlParameter n1 = sqlCommand.Parameters.Add(new SqlParameter("UnreadInquiries", SqlDbType.Int));
-                n1.Direction = ParameterDirection.Output;
-                SqlParameter n2 = sqlCommand.Parameters.Add(new SqlParameter("UnreadClaims", SqlDbType.Int));
-                n2.Direction = ParameterDirection.Output;
-                SqlParameter n3 = sqlCommand.Parameters.Add(new SqlParameter("UnreadByWebshop", SqlDbType.Int));
-                n3.Direction = ParameterDirection.Output;
+                SqlParameter unreadMessagesParam = sqlCommand.Parameters.Add(new SqlParameter("UnreadMessages", SqlDbType.Int));
+                unreadMessagesParam.Direction = ParameterDirection.Output;
+                SqlParameter unreadInquiriesParam = sqlCommand.Parameters.Add(new SqlParameter("UnreadInquiries", SqlDbType.Int));
+                unreadInquiriesParam.Direction = ParameterDirection.Output;
+                SqlParameter unreadClaimsParam = sqlCommand.Parameters.Add(new SqlParameter("UnreadClaims", SqlDbType.Int));
+                unreadClaimsParam.Direction = ParameterDirection.Output;
+                SqlParameter unreadByWebshopParam = sqlCommand.Parameters.Add(new SqlParameter("UnreadByWebshop", SqlDbType.Int));
+                unreadByWebshopParam.Direction = ParameterDirection.Output;
                 if (includeChildCustomers != null)
                     sqlCommand.Parameters.Add(new SqlParameter("includeChildCustomers", includeChildCustomers));
 
 
 
                 sqlCommand.ExecuteNonQuery();
-                unreadMssgs.NumberOfUnreadMessages = Convert.IsDBNull(n.Value) ? new int?() : (int?)n.Value;
+                unreadMessages.NumberOfUnreadMessages = Convert.IsDBNull(unreadMessagesParam.Value) ? new int?() : (int?)unreadMessagesParam.Value;
                 // The output parameters are declared in the order messages, inquiries, claims,
-                // webshop. Claims maps from n2 and inquiries from n1, so keep the
+                // webshop. Claims maps from unreadClaimsParam and inquiries from unreadInquiriesParam, so keep the
                 // variable-to-property pairing when reordering.
-                unreadMssgs.NumberOfUnreadClaims = Convert.IsDBNull(n2.Value) ? new int?() : (int?)n2.Value;
-                unreadMssgs.NumberOfUnreadInquiries = Convert.IsDBNull(n1.Value) ? new int?() : (int?)n1.Value;
-                unreadMssgs.NumberOfUnreadByWebshop = Convert.IsDBNull(n3.Value) ? new int?() : (int?)n3.Value;
+                unreadMessages.NumberOfUnreadClaims = Convert.IsDBNull(unreadClaimsParam.Value) ? new int?() : (int?)unreadClaimsParam.Value;
+                unreadMessages.NumberOfUnreadInquiries = Convert.IsDBNull(unreadInquiriesParam.Value) ? new int?() : (int?)unreadInquiriesParam.Value;
+                unreadMessages.NumberOfUnreadByWebshop = Convert.IsDBNull(unreadByWebshopParam.Value) ? new int?() : (int?)unreadByWebshopParam.Value;
             }
             catch (Exception ex)
             {
@@ -1089,7 +1089,7 @@ namespace DataLayer
                 CloseConnection(sqlConnection);
             }
 
-            return unreadMssgs;
+            return unreadMessages;
         }
 
         public bool updateEmailSetAsRead(int emailID, int? customerID,bool? isUnread)
@@ -1196,10 +1196,10 @@ namespace DataLayer
                     {
                         dt.Rows.Add(emailID);
                     }
-                    var param1 = sqlCommand.Parameters.AddWithValue("EmailIDs", dt);
+                    var emailIDsParam = sqlCommand.Parameters.AddWithValue("EmailIDs", dt);
                     // Structured marks the DataTable as a table-valued parameter. Without it,
                     // AddWithValue cannot map a DataTable to a SQL type.
-                    param1.SqlDbType = System.Data.SqlDbType.Structured;
+                    emailIDsParam.SqlDbType = System.Data.SqlDbType.Structured;
                 }
 
                 SqlParameter retValP = sqlCommand.Parameters.Add("@ReturnVal", SqlDbType.Int);
@@ -1246,8 +1246,8 @@ namespace DataLayer
                     {
                         dt.Rows.Add(emailID);
                     }
-                    var param1 = sqlCommand.Parameters.AddWithValue("EmailIDs", dt);
-                    param1.SqlDbType = System.Data.SqlDbType.Structured;
+                    var emailIDsParam = sqlCommand.Parameters.AddWithValue("EmailIDs", dt);
+                    emailIDsParam.SqlDbType = System.Data.SqlDbType.Structured;
                 }
 
                 SqlParameter retValP = sqlCommand.Parameters.Add("@ReturnVal", SqlDbType.Int);
