@@ -86,22 +86,22 @@ namespace DataLayer
                 //    object
                 cmd.Parameters.Add(new SqlParameter("OrderID", orderID));
 
-                SqlParameter param1 = cmd.Parameters.Add(
+                SqlParameter internalNoteParam = cmd.Parameters.Add(
                        new SqlParameter("InternalNote", SqlDbType.NVarChar));
                 // An empty note is turned into DBNull before it is sent, so the column is stored
                 // as NULL and not as an empty string.
-                param1.Value = Utils.EmptyString2DBNull(internalNote.InternalNote);
+                internalNoteParam.Value = Utils.EmptyString2DBNull(internalNote.InternalNote);
 
-                SqlParameter param2 = cmd.Parameters.Add(
+                SqlParameter remainingCapturableAmountParam = cmd.Parameters.Add(
                        new SqlParameter("RemainingCapturableAmount", SqlDbType.Money));
-                param2.Value = internalNote.RemainingCapturableAmount;
+                remainingCapturableAmountParam.Value = internalNote.RemainingCapturableAmount;
 
                 // The first column of the first row is taken as the result text. No result set, or
                 // a DBNull value, ends up as "" or the DBNull text, so callers cannot tell those
                 // cases apart.
-                object AuthorisationErrorMessage1 = cmd.ExecuteScalar();
-                if (AuthorisationErrorMessage1 != null)
-                    result = AuthorisationErrorMessage1.ToString();
+                object scalarResult = cmd.ExecuteScalar();
+                if (scalarResult != null)
+                    result = scalarResult.ToString();
 
             }
             catch (Exception ex)
@@ -780,7 +780,7 @@ namespace DataLayer
 
         public int? CreateOrderNotification(OrderNotification orderNotification)
         {
-            int rows = 0;
+            int notificationID = 0;
 
             SqlConnection conn = OpenConnection();
 
@@ -800,7 +800,7 @@ namespace DataLayer
 
 
                 cmd.ExecuteNonQuery();
-                rows = (int)retval.Value;
+                notificationID = (int)retval.Value;
             }
             catch (Exception ex)
             {
@@ -813,10 +813,10 @@ namespace DataLayer
 
             // The procedure's RETURN value is treated as the new notification's ID. Zero or a
             // negative value is reported as null, meaning nothing was created.
-            if (rows <= 0)
+            if (notificationID <= 0)
                 return null;
             else
-                return rows;
+                return notificationID;
         }
 
         /// <summary>
@@ -924,7 +924,7 @@ namespace DataLayer
         {
             PickupatWarehouseItems pickupatWarehouseItems = new PickupatWarehouseItems();
 
-            DataTable ds = new DataTable();
+            DataTable dt = new DataTable();
 
             DataTable dtableIds = new DataTable("ItemIDs");
             // orderItems is a comma-separated list of integers, for example "12,7,40" becomes
@@ -934,9 +934,8 @@ namespace DataLayer
             {
 
                 dtableIds.Columns.Add("ID");
-                List<string> s = new List<string>();
-                s = orderItems.Split(',').ToList();
-                foreach (var item in s)
+                List<string> itemIds = orderItems.Split(',').ToList();
+                foreach (var item in itemIds)
                 {
                     dtableIds.Rows.Add(Convert.ToInt32(item));
                 }
@@ -966,12 +965,12 @@ namespace DataLayer
                 SqlDataAdapter da = new SqlDataAdapter();
                 da.SelectCommand = cmd;
                 // fill the DataTable
-                da.Fill(ds);
+                da.Fill(dt);
                 // With no rows, ItemCount and PickupatWarehouseCount keep their defaults.
-                if (ds.Rows.Count > 0)
+                if (dt.Rows.Count > 0)
                 {   
-                    pickupatWarehouseItems.ItemCount = Convert.ToInt32(ds.Rows[0]["ItemCount"].ToString());
-                    pickupatWarehouseItems.PickupatWarehouseCount = Convert.ToInt32(ds.Rows[0]["PickupatWarehouseCount"].ToString());
+                    pickupatWarehouseItems.ItemCount = Convert.ToInt32(dt.Rows[0]["ItemCount"].ToString());
+                    pickupatWarehouseItems.PickupatWarehouseCount = Convert.ToInt32(dt.Rows[0]["PickupatWarehouseCount"].ToString());
                 }
             }
             catch (Exception ex)

@@ -114,7 +114,7 @@ namespace DataLayer
         /// </summary>
         public DataSet GetUploadFiledetails(TrackUploadRequest objTrackUploadRequest)
         {         
-            DataSet objdt = new DataSet();
+            DataSet ds = new DataSet();
             // This opens the connection with the "Fulfillment" argument, as the insert and
             // batch-number methods below also do. The report methods use the no-argument overload
             // instead.
@@ -143,7 +143,7 @@ namespace DataLayer
                 CloseConnection(conn);
             }
 
-            return objdt;
+            return ds;
         }
         /// <summary>
         /// This inserts one uploaded order line under the batch in BatchNo. It returns the scalar
@@ -220,7 +220,7 @@ namespace DataLayer
         /// </summary>
         public int GetBatchNo()
         {
-            int ID = 0;
+            int batchNo = 0;
             SqlConnection conn = OpenConnection("Fulfillment");
 
             try
@@ -230,7 +230,7 @@ namespace DataLayer
                 cmd.CommandText = "[dbo].[GetBatchNo]";
                 // No parameters are sent, so the batch number depends only on the procedure's own
                 // logic.
-                ID = Convert.ToInt32(cmd.ExecuteScalar());
+                batchNo = Convert.ToInt32(cmd.ExecuteScalar());
             }
             catch (Exception ex)
             {
@@ -243,7 +243,7 @@ namespace DataLayer
                 CloseConnection(conn);
             }
 
-            return ID;
+            return batchNo;
         }
 
         /// <summary>

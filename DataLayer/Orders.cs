@@ -23,7 +23,7 @@ namespace DataLayer
         {
             // VATPercentage holds whole percent values, so dividing by this turns 25 into a factor
             // of 0.25.
-            int bitPriceCoefficient = 100;
+            int percentDivisor = 100;
 
             List<Models.Order> list = new List<Models.Order>();
 
@@ -483,7 +483,7 @@ namespace DataLayer
                     o.OrderCurrentVATAmount = 0;
                     o.OrderCurrentVATAmountWithoutRejectedItems = 0;
                     o.OrderCurrentVATAmountISPs = 0;
-                    // Each WithVAT profit figure is raised by VATPercentage / bitPriceCoefficient.
+                    // Each WithVAT profit figure is raised by VATPercentage / percentDivisor.
                     // For example, 80.00 at 25 becomes 80.00 + 80.00 * 25 / 100 = 100.00. The
                     // order VAT amounts are differences, e.g. 125.00 with VAT minus 100.00 without
                     // gives 25.00. When VATPercentage is null or 0, the WithVAT profit figures
@@ -495,14 +495,14 @@ namespace DataLayer
                         o.OrderCurrentVATAmountISPs = o.OrderCurrentAmountWithVATISPs - o.OrderCurrentAmountISPs;
 
                         //     add VAT to the profit amounts
-                        o.OrderProfit.CostPriceAmountWithVAT = o.OrderProfit.CostPriceAmountWithVAT + o.OrderProfit.CostPriceAmountWithVAT * (decimal)o.VATPercentage.Value / bitPriceCoefficient;
-                        o.OrderProfit.SupplierProfitAmountWithVAT = o.OrderProfit.SupplierProfitAmountWithVAT + o.OrderProfit.SupplierProfitAmountWithVAT * (decimal)o.VATPercentage.Value / bitPriceCoefficient;
-                        o.OrderProfit.LinkNetworkCommissionAmountWithVAT = o.OrderProfit.LinkNetworkCommissionAmountWithVAT + o.OrderProfit.LinkNetworkCommissionAmountWithVAT * (decimal)o.VATPercentage.Value / bitPriceCoefficient;
+                        o.OrderProfit.CostPriceAmountWithVAT = o.OrderProfit.CostPriceAmountWithVAT + o.OrderProfit.CostPriceAmountWithVAT * (decimal)o.VATPercentage.Value / percentDivisor;
+                        o.OrderProfit.SupplierProfitAmountWithVAT = o.OrderProfit.SupplierProfitAmountWithVAT + o.OrderProfit.SupplierProfitAmountWithVAT * (decimal)o.VATPercentage.Value / percentDivisor;
+                        o.OrderProfit.LinkNetworkCommissionAmountWithVAT = o.OrderProfit.LinkNetworkCommissionAmountWithVAT + o.OrderProfit.LinkNetworkCommissionAmountWithVAT * (decimal)o.VATPercentage.Value / percentDivisor;
                         if (o.ParentCustomerID != null)
                         {
-                            o.OrderProfit.ParentCustomerFeeAmountWithVAT = o.OrderProfit.ParentCustomerFeeAmountWithVAT + o.OrderProfit.ParentCustomerFeeAmountWithVAT * (decimal)o.VATPercentage.Value / bitPriceCoefficient;
+                            o.OrderProfit.ParentCustomerFeeAmountWithVAT = o.OrderProfit.ParentCustomerFeeAmountWithVAT + o.OrderProfit.ParentCustomerFeeAmountWithVAT * (decimal)o.VATPercentage.Value / percentDivisor;
                         }
-                        o.OrderProfit.CustomerFeeAmountWithVAT = o.OrderProfit.CustomerFeeAmountWithVAT + o.OrderProfit.CustomerFeeAmountWithVAT * (decimal)o.VATPercentage.Value / bitPriceCoefficient;
+                        o.OrderProfit.CustomerFeeAmountWithVAT = o.OrderProfit.CustomerFeeAmountWithVAT + o.OrderProfit.CustomerFeeAmountWithVAT * (decimal)o.VATPercentage.Value / percentDivisor;
                     }
 
                     //     round amounts for display
