@@ -700,18 +700,18 @@ namespace DataLayer
         {
             Email email = new Email()
             {
-                EmailID = reader["EmailID"] == DBNull.Value ? new int?() : (int?)reader["EmailID"],
+                EmailID = reader["EmailID"] == DBNull.Value ? null : (int?)reader["EmailID"],
                 SenderID = (int)reader["SenderID"],
                 ReceiverID = (int)reader["ReceiverID"],
-                CustomerID = reader["CustomerID"] == DBNull.Value ? new int?() : (int?)reader["CustomerID"],
+                CustomerID = reader["CustomerID"] == DBNull.Value ? null : (int?)reader["CustomerID"],
                 EmailTypeID = (int)reader["EmailTypeID"],
                 Subject = reader["Subject"] != DBNull.Value ? (string)reader["Subject"] : null,
                 Body = reader["Body"] != DBNull.Value ? (string)reader["Body"] : null,
-                SendingTime = reader["SendingTime"] == DBNull.Value ? new DateTime?() : (DateTime?)reader["SendingTime"],
+                SendingTime = reader["SendingTime"] == DBNull.Value ? null : (DateTime?)reader["SendingTime"],
                 SenderType = reader["SenderType"] != DBNull.Value ? (string)reader["SenderType"] : null,
                 ReceiverType = reader["ReceiverType"] != DBNull.Value ? (string)reader["ReceiverType"] : null,
-                RelatedToEmailID = reader["RelatedToEmailID"] == DBNull.Value ? new int?() : (int?)reader["RelatedToEmailID"],
-                OriginalEmailID = reader["OriginalEmailID"] == DBNull.Value ? new int?() : (int?)reader["OriginalEmailID"],
+                RelatedToEmailID = reader["RelatedToEmailID"] == DBNull.Value ? null : (int?)reader["RelatedToEmailID"],
+                OriginalEmailID = reader["OriginalEmailID"] == DBNull.Value ? null : (int?)reader["OriginalEmailID"],
                 Status = reader["Status"] != DBNull.Value ? (string)reader["Status"] : null,
                 SenderName = reader["SenderName"].ToString(),
                 SenderEmail = reader["SenderEmail"].ToString(),
@@ -744,19 +744,19 @@ namespace DataLayer
             {
                 Email email = new Email()
                 {
-                    EmailID = dr["EmailID"] == DBNull.Value ? new int?() : (int?)dr["EmailID"],
-                    SenderID = dr["SenderID"] == DBNull.Value ? new int?() : (int?)dr["SenderID"],
-                    ReceiverID = dr["ReceiverID"] == DBNull.Value ? new int?() : (int?)dr["ReceiverID"],
-                    CustomerID = dr["CustomerID"] == DBNull.Value ? new int?() : (int?)dr["CustomerID"],
+                    EmailID = dr["EmailID"] == DBNull.Value ? null : (int?)dr["EmailID"],
+                    SenderID = dr["SenderID"] == DBNull.Value ? null : (int?)dr["SenderID"],
+                    ReceiverID = dr["ReceiverID"] == DBNull.Value ? null : (int?)dr["ReceiverID"],
+                    CustomerID = dr["CustomerID"] == DBNull.Value ? null : (int?)dr["CustomerID"],
                     CustomerName = dr["CustomerName"] != DBNull.Value ? (string)dr["CustomerName"] : null,
-                    EmailTypeID = dr["EmailTypeID"] == DBNull.Value ? new int?() : (int?)dr["EmailTypeID"],
+                    EmailTypeID = dr["EmailTypeID"] == DBNull.Value ? null : (int?)dr["EmailTypeID"],
                     Subject = dr["Subject"] != DBNull.Value ? (string)dr["Subject"] : null,
                     Body = dr["Body"] != DBNull.Value ? (string)dr["Body"] : null,
-                    SendingTime = dr["SendingTime"] == DBNull.Value ? new DateTime?() : (DateTime?)dr["SendingTime"],
+                    SendingTime = dr["SendingTime"] == DBNull.Value ? null : (DateTime?)dr["SendingTime"],
                     SenderType = dr["SenderType"] != DBNull.Value ? (string)dr["SenderType"] : null,
                     ReceiverType = dr["ReceiverType"] != DBNull.Value ? (string)dr["ReceiverType"] : null,
-                    RelatedToEmailID = dr["RelatedToEmailID"] == DBNull.Value ? new int?() : (int?)dr["RelatedToEmailID"],
-                    OriginalEmailID = dr["OriginalEmailID"] == DBNull.Value ? new int?() : (int?)dr["OriginalEmailID"],
+                    RelatedToEmailID = dr["RelatedToEmailID"] == DBNull.Value ? null : (int?)dr["RelatedToEmailID"],
+                    OriginalEmailID = dr["OriginalEmailID"] == DBNull.Value ? null : (int?)dr["OriginalEmailID"],
                     Status = dr["Status"] != DBNull.Value ? (string)dr["Status"] : null,
                     SenderName = dr["SenderName"] != DBNull.Value ? dr["SenderName"].ToString() : null,
                     SenderEmail = dr["SenderEmail"] != DBNull.Value ? dr["SenderEmail"].ToString() : null,
@@ -844,7 +844,7 @@ namespace DataLayer
 
                 sqlCommand.ExecuteNonQuery();
 
-                newEmailID = paramEmailID.Value == DBNull.Value ? new int?() : (int?)paramEmailID.Value;
+                newEmailID = paramEmailID.Value == DBNull.Value ? null : (int?)paramEmailID.Value;
 
             }
             catch (Exception ex)
@@ -1026,7 +1026,7 @@ namespace DataLayer
                 sqlCommand.ExecuteNonQuery();
                 // Convert.IsDBNull guards the cast, so a NULL count comes back as null rather than
                 // throwing.
-                emailCount = Convert.IsDBNull(numParam.Value) ? new int?() : (int?)numParam.Value;
+                emailCount = Convert.IsDBNull(numParam.Value) ? null : (int?)numParam.Value;
             }
             catch (Exception ex)
             {
@@ -1072,13 +1072,13 @@ namespace DataLayer
 
 
                 sqlCommand.ExecuteNonQuery();
-                unreadMessages.NumberOfUnreadMessages = Convert.IsDBNull(unreadMessagesParam.Value) ? new int?() : (int?)unreadMessagesParam.Value;
+                unreadMessages.NumberOfUnreadMessages = Convert.IsDBNull(unreadMessagesParam.Value) ? null : (int?)unreadMessagesParam.Value;
                 // The output parameters are declared in the order messages, inquiries, claims,
                 // webshop. Claims maps from unreadClaimsParam and inquiries from unreadInquiriesParam, so keep the
                 // variable-to-property pairing when reordering.
-                unreadMessages.NumberOfUnreadClaims = Convert.IsDBNull(unreadClaimsParam.Value) ? new int?() : (int?)unreadClaimsParam.Value;
-                unreadMessages.NumberOfUnreadInquiries = Convert.IsDBNull(unreadInquiriesParam.Value) ? new int?() : (int?)unreadInquiriesParam.Value;
-                unreadMessages.NumberOfUnreadByWebshop = Convert.IsDBNull(unreadByWebshopParam.Value) ? new int?() : (int?)unreadByWebshopParam.Value;
+                unreadMessages.NumberOfUnreadClaims = Convert.IsDBNull(unreadClaimsParam.Value) ? null : (int?)unreadClaimsParam.Value;
+                unreadMessages.NumberOfUnreadInquiries = Convert.IsDBNull(unreadInquiriesParam.Value) ? null : (int?)unreadInquiriesParam.Value;
+                unreadMessages.NumberOfUnreadByWebshop = Convert.IsDBNull(unreadByWebshopParam.Value) ? null : (int?)unreadByWebshopParam.Value;
             }
             catch (Exception ex)
             {
