@@ -8,43 +8,43 @@ namespace WebService.Controllers
     {
         public BasePagingClass<T> ApplyPaging(string dummy, int? pageIndex = null, int? pageSize = null)
         {
-            int tmpPS, tmpPI;
+            int resolvedPageSize, resolvedPageIndex;
             if (pageIndex == null || pageSize == null)
             {
-                if (HttpContext.Current.Request.QueryString["pageSize"] != null && int.TryParse(HttpContext.Current.Request.QueryString["pageSize"].ToString(), out tmpPS))
+                if (HttpContext.Current.Request.QueryString["pageSize"] != null && int.TryParse(HttpContext.Current.Request.QueryString["pageSize"].ToString(), out resolvedPageSize))
                 {
-                    if (tmpPS <= 0)
+                    if (resolvedPageSize <= 0)
                     {
-                        tmpPS = 1;
+                        resolvedPageSize = 1;
                     }
                 }
                 else
                 {
-                    tmpPS = 20;
+                    resolvedPageSize = 20;
                 }
 
-                if (HttpContext.Current.Request.QueryString["pageIndex"] != null && int.TryParse(HttpContext.Current.Request.QueryString["pageIndex"].ToString(), out tmpPI))
+                if (HttpContext.Current.Request.QueryString["pageIndex"] != null && int.TryParse(HttpContext.Current.Request.QueryString["pageIndex"].ToString(), out resolvedPageIndex))
                 {
-                    if (tmpPI <= 0)
+                    if (resolvedPageIndex <= 0)
                     {
-                        tmpPI = 1;
+                        resolvedPageIndex = 1;
                     }                    
                 }
                 else
                 {
-                    tmpPI = 1;
+                    resolvedPageIndex = 1;
                 }
             }
             else
             {
-                tmpPS = (int)pageSize;
-                tmpPI = (int)pageIndex;
+                resolvedPageSize = (int)pageSize;
+                resolvedPageIndex = (int)pageIndex;
             }
 
             return new BasePagingClass<T>()
             {
-                PageSize = tmpPS,
-                PageIndex = tmpPI
+                PageSize = resolvedPageSize,
+                PageIndex = resolvedPageIndex
             };
         }
     }

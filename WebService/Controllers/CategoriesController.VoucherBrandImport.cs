@@ -31,7 +31,7 @@ namespace WebService.Controllers
             using (HttpClient client = new HttpClient())
             {
                 //Voucher_Token_Api Call  
-                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VoucherApiUrl + "get_token");
                 // One form field is sent, named by TokenUserName with TokenPassword as its value.
                 request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
                                            {
@@ -43,20 +43,20 @@ namespace WebService.Controllers
                 // A non-success status throws before the body is read, so no brands are fetched
                 // without a token.
                 response.EnsureSuccessStatusCode();
-                string bearerToken = await response.Content.ReadAsStringAsync();
-                var bearerTokenresult = JsonConvert.DeserializeObject<dynamic>(bearerToken);
-                string bearerTokendata = bearerTokenresult.token;
-                char charToRemove = '{';
-                char charToRemove2 = '}';
+                string tokenResponseJson = await response.Content.ReadAsStringAsync();
+                var tokenResponse = JsonConvert.DeserializeObject<dynamic>(tokenResponseJson);
+                string rawToken = tokenResponse.token;
+                char openBrace = '{';
+                char closeBrace = '}';
                 // Curly braces are stripped from the token before it goes into the Bearer header; both
                 // steps must run.
-                string bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
-                string bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
+                string tokenWithoutOpenBrace = rawToken.Replace(openBrace.ToString(), "");
+                string token = tokenWithoutOpenBrace.Replace(closeBrace.ToString(), "");
 
                 //Voucher_CategoryAPI Code
-                string Categoryurl = VocuherApiUrl + "get_brand_list";
-                HttpRequestMessage request2 = new HttpRequestMessage(HttpMethod.Get, Categoryurl);
-                request2.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearerReplace2);
+                string brandListUrl = VoucherApiUrl + "get_brand_list";
+                HttpRequestMessage request2 = new HttpRequestMessage(HttpMethod.Get, brandListUrl);
+                request2.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
                 var response2 = await client.SendAsync(request2);
                 response2.EnsureSuccessStatusCode();
                 string jsonData = await response2.Content.ReadAsStringAsync();

@@ -29,7 +29,7 @@ namespace WebService.Controllers
             {
                 // The form body holds a single pair, with TokenUserName as the field name and
                 // TokenPassword as its value.
-                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token")
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VoucherApiUrl + "get_token")
                 {
                     Content = new FormUrlEncodedContent(new Dictionary<string, string>
                         {
@@ -43,25 +43,25 @@ namespace WebService.Controllers
                 response.EnsureSuccessStatusCode();
 
                 // Get the response
-                string bearerToken = await response.Content.ReadAsStringAsync();
+                string tokenResponseJson = await response.Content.ReadAsStringAsync();
 
                 // Deserialize the JSON response
-                dynamic bearerTokenresult = JsonConvert.DeserializeObject<dynamic>(bearerToken);
+                dynamic tokenResponse = JsonConvert.DeserializeObject<dynamic>(tokenResponseJson);
 
                 // Get the token from the response
-                string bearerTokendata = bearerTokenresult.token;
+                string rawToken = tokenResponse.token;
 
                 // To Replace Opening and Closing, Curly Bracket with Empty String before send into API
-                char charToRemove = '{';
-                char charToRemove2 = '}';
+                char openBrace = '{';
+                char closeBrace = '}';
                 // Every curly bracket anywhere in the token is dropped, so "{abc}" is sent as "abc".
-                string bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
-                string bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
-                string Categoryurl = VocuherApiUrl + "get_relation/brand_product";
+                string tokenWithoutOpenBrace = rawToken.Replace(openBrace.ToString(), "");
+                string token = tokenWithoutOpenBrace.Replace(closeBrace.ToString(), "");
+                string brandProductRelationUrl = VoucherApiUrl + "get_relation/brand_product";
                 using (HttpClient client2 = new HttpClient())
                 {
-                    HttpRequestMessage request2 = new HttpRequestMessage(HttpMethod.Get, Categoryurl);
-                    request2.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", bearerReplace2);
+                    HttpRequestMessage request2 = new HttpRequestMessage(HttpMethod.Get, brandProductRelationUrl);
+                    request2.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
                     var response2 = await client2.SendAsync(request2);
                     response2.EnsureSuccessStatusCode();
 
@@ -80,7 +80,6 @@ namespace WebService.Controllers
                         string brand_id = string.Empty;
                         string product_id = string.Empty;
                         string created = string.Empty;
-                        VoucherProducts respObj = new VoucherProducts();
                         // Access and process the retrieved data
                         foreach (var item in data)
                         {

@@ -22,7 +22,7 @@ namespace WebService.Controllers
         {
             using (HttpClient client = new HttpClient())
             {
-                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, VoucherApiUrl + "get_token");
                 // The form body holds a single pair, with TokenUserName as the field name and
                 // TokenPassword as its value.
                 request.Content = new FormUrlEncodedContent(new Dictionary<string, string>()
@@ -34,25 +34,25 @@ namespace WebService.Controllers
                 // A non-success status throws here, so no token is parsed and the category call is
                 // never made.
                 response.EnsureSuccessStatusCode();
-                string bearerToken = await response.Content.ReadAsStringAsync();
-                dynamic bearerTokenresult = JsonConvert.DeserializeObject(bearerToken);
+                string tokenResponseJson = await response.Content.ReadAsStringAsync();
+                dynamic tokenResponse = JsonConvert.DeserializeObject(tokenResponseJson);
                 // The token is read from the "token" property of the JSON reply. If that property
-                // is absent, bearerTokendata is null and the Replace call below throws.
-                string bearerTokendata = bearerTokenresult.token;
+                // is absent, rawToken is null and the Replace call below throws.
+                string rawToken = tokenResponse.token;
                 // Curly braces are stripped from the token text before it goes into the Bearer
                 // header. For example, "{abc}" is sent as "abc".
-                var charToRemove = '{';
-                var charToRemove2 = '}';
-                string bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
-                string bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
-                // The relation path is appended directly to VocuherApiUrl, with no separator
+                var openBrace = '{';
+                var closeBrace = '}';
+                string tokenWithoutOpenBrace = rawToken.Replace(openBrace.ToString(), "");
+                string token = tokenWithoutOpenBrace.Replace(closeBrace.ToString(), "");
+                // The relation path is appended directly to VoucherApiUrl, with no separator
                 // added.
-                string Categoryurl = VocuherApiUrl + "get_relation/category_product";
+                string categoryProductRelationUrl = VoucherApiUrl + "get_relation/category_product";
                 using (HttpClient client1 = new HttpClient())
                 {
 
-                    HttpRequestMessage request1 = new HttpRequestMessage(HttpMethod.Get, Categoryurl);
-                    request1.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearerReplace2);
+                    HttpRequestMessage request1 = new HttpRequestMessage(HttpMethod.Get, categoryProductRelationUrl);
+                    request1.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
                     HttpResponseMessage response1 = await client1.SendAsync(request1);
                     response1.EnsureSuccessStatusCode();
                     string jsonData = await response1.Content.ReadAsStringAsync();
@@ -64,7 +64,6 @@ namespace WebService.Controllers
                         dynamic data = result.data;
                         int id = 0;
                         string category_id = string.Empty, product_id = string.Empty, created = string.Empty;
-                        Models.VoucherProducts respObj = new Models.VoucherProducts();
                         foreach (dynamic item in data)
                         {
                             // Null fields keep the value from the previous item, so an item
@@ -113,8 +112,7 @@ namespace WebService.Controllers
 
             try
             {
-                DataTable dtblVoucherCategory = new DataTable();
-                dtblVoucherCategory = new Categories().GetVoucherCategoryList();
+                DataTable dtblVoucherCategory = new Categories().GetVoucherCategoryList();
 
                 foreach (DataRow dr in dtblVoucherCategory.Rows)
                 {
@@ -158,8 +156,7 @@ namespace WebService.Controllers
 
             try
             {
-                DataTable dtblVoucherBrand = new DataTable();
-                dtblVoucherBrand = new Categories().GetVoucherBrandList();
+                DataTable dtblVoucherBrand = new Categories().GetVoucherBrandList();
 
                 foreach (DataRow dr in dtblVoucherBrand.Rows)
                 {
@@ -194,8 +191,7 @@ namespace WebService.Controllers
 
             try
             {
-                DataTable dtblVoucherProduct = new DataTable();
-                dtblVoucherProduct = new Categories().GetVoucherProductList();
+                DataTable dtblVoucherProduct = new Categories().GetVoucherProductList();
 
                 foreach (DataRow dr in dtblVoucherProduct.Rows)
                 {
@@ -249,10 +245,9 @@ namespace WebService.Controllers
 
             try
             {
-                DataTable dtblCategoryProductMapping = new DataTable();
                 // CategoryId comes from the query string as text and is passed on unchanged, so a
                 // missing value arrives as null.
-                dtblCategoryProductMapping = new Categories().GetCategoryProductMappingList(CategoryId);
+                DataTable dtblCategoryProductMapping = new Categories().GetCategoryProductMappingList(CategoryId);
 
                 foreach (DataRow dr in dtblCategoryProductMapping.Rows)
                 {

@@ -20,31 +20,31 @@ namespace WebService.Controllers
         {
             using (HttpClient client = new HttpClient())
             {
-                var request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
+                var request = new HttpRequestMessage(HttpMethod.Post, VoucherApiUrl + "get_token");
                 request.Content = new FormUrlEncodedContent(new Dictionary<string, string> {
                             { TokenUserName,TokenPassword }
-                        }); ;
+                        });
 
                 request.Headers.Add("Accept", "application/json");
 
                 var response = await client.SendAsync(request);
                 response.EnsureSuccessStatusCode();
-                string bearerToken = await response.Content.ReadAsStringAsync();
+                string tokenResponseJson = await response.Content.ReadAsStringAsync();
                 // Parsed as dynamic, so a response without a "token" member only fails at runtime, on
                 // the Replace call below.
-                dynamic bearerTokenresult = JsonConvert.DeserializeObject<dynamic>(bearerToken);
-                string bearerTokendata = bearerTokenresult.token;
+                dynamic tokenResponse = JsonConvert.DeserializeObject<dynamic>(tokenResponseJson);
+                string rawToken = tokenResponse.token;
                 // The token value can arrive wrapped in braces; both brace characters are stripped so
                 // only the raw token goes into the Bearer header.
-                char charToRemove = '{';
-                char charToRemove2 = '}';
-                string  bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
-                string bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
-                string Categoryurl = VocuherApiUrl + "get_category_list";
+                char openBrace = '{';
+                char closeBrace = '}';
+                string  tokenWithoutOpenBrace = rawToken.Replace(openBrace.ToString(), "");
+                string token = tokenWithoutOpenBrace.Replace(closeBrace.ToString(), "");
+                string categoryListUrl = VoucherApiUrl + "get_category_list";
                 using (HttpClient client2 = new HttpClient())
                 {
-                    var request2 = new HttpRequestMessage(HttpMethod.Get, Categoryurl);
-                    request2.Headers.Authorization = new AuthenticationHeaderValue("Bearer", bearerReplace2);
+                    var request2 = new HttpRequestMessage(HttpMethod.Get, categoryListUrl);
+                    request2.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
                     response = await client2.SendAsync(request2);
                     response.EnsureSuccessStatusCode();
                     var jsonData = await response.Content.ReadAsStringAsync();

@@ -21,12 +21,11 @@ namespace WebService.Controllers
         [Route("api/{language_id}/Categories/GetBrandProductMappingList")]
         public List<VoucherProducts> GetBrandProductMappingList(string BrandId)
         {
-            List<VoucherProducts> TimeZone = new List<VoucherProducts>();
+            List<VoucherProducts> responseobj = new List<VoucherProducts>();
             try
             {
-                DataTable objTimeZone = new DataTable();
-                objTimeZone = new Categories().GetBrandProductMappingList(BrandId);
-                foreach (DataRow objDataRow in objTimeZone.Rows)
+                DataTable dtblBrandProductMapping = new Categories().GetBrandProductMappingList(BrandId);
+                foreach (DataRow objDataRow in dtblBrandProductMapping.Rows)
                 {
                     VoucherProducts objVoucherProducts = new VoucherProducts();
                     objVoucherProducts.id = Convert.ToInt32(objDataRow["id"].ToString());
@@ -50,7 +49,7 @@ namespace WebService.Controllers
                     objVoucherProducts.small = objDataRow["small"].ToString();
                     objVoucherProducts.expiry = objDataRow["expiry"].ToString();
                     objVoucherProducts.MappingId = Convert.ToInt32(objDataRow["MappingId"].ToString());
-                    TimeZone.Add(objVoucherProducts);
+                    responseobj.Add(objVoucherProducts);
                 }
             }
             catch (Exception e)
@@ -58,14 +57,13 @@ namespace WebService.Controllers
                 throw e;
             }
 
-            return TimeZone;
+            return responseobj;
         }
         [HttpGet]
         [Route("api/{language_id}/Categories/GetCountryName")]
         public DataTable GetCountryName()
         {
-            DataTable result = new Categories().GetCountryName();
-            return result;
+            return new Categories().GetCountryName();
         }
 
 
@@ -73,53 +71,50 @@ namespace WebService.Controllers
         [Route("api/{language_id}/Categories/PushOrderDetails")]
         public async Task PushOrderDetails(int OrderId)
         {
-            string result = string.Empty;
-            DataTable ds = new DataTable();
-            ds = new Categories().GetOrderDetails(OrderId);
+            DataTable orderDetails = new Categories().GetOrderDetails(OrderId);
             string jsondata = string.Empty;
             CustomerVoucherDetails objCustomerVoucherDetails = new CustomerVoucherDetails();
-            if (ds.Rows.Count > 0)
+            if (orderDetails.Rows.Count > 0)
             {
-                for (int i = 0; i < ds.Rows.Count; i++)
+                for (int i = 0; i < orderDetails.Rows.Count; i++)
                 {
-                    objCustomerVoucherDetails.brand_name = ds.Rows[i]["brand_name"].ToString();
-                    objCustomerVoucherDetails.type = ds.Rows[i]["type"].ToString();
-                    objCustomerVoucherDetails.category = ds.Rows[i]["category"].ToString();
-                    objCustomerVoucherDetails.quantity = ds.Rows[i]["quantity"].ToString();
-                    objCustomerVoucherDetails.payment_status = ds.Rows[i]["payment_status"].ToString();
-                    objCustomerVoucherDetails.created_by = ds.Rows[i]["created_by"].ToString();
-                    objCustomerVoucherDetails.STATUS = ds.Rows[i]["STATUS"].ToString();
-                    objCustomerVoucherDetails.action = ds.Rows[i]["action"].ToString();
-                    objCustomerVoucherDetails.user_name = ds.Rows[i]["user_name"].ToString();
-                    objCustomerVoucherDetails.created_by_name = ds.Rows[i]["created_by_name"].ToString();
-                    objCustomerVoucherDetails.voucher_type = ds.Rows[i]["voucher_type"].ToString();
-                    objCustomerVoucherDetails.payment_received = ds.Rows[i]["payment_received"].ToString();
-                    objCustomerVoucherDetails.source = ds.Rows[i]["source"].ToString();
-                    objCustomerVoucherDetails.source_id = ds.Rows[i]["source_id"].ToString();
-                    objCustomerVoucherDetails.company_name = ds.Rows[i]["company_name"].ToString();
-                    objCustomerVoucherDetails.kart_type = ds.Rows[i]["kart_type"].ToString();
-                    objCustomerVoucherDetails.discount = ds.Rows[i]["discount"].ToString();
-                    objCustomerVoucherDetails.issuance_fee = ds.Rows[i]["issuance_fee"].ToString();
-                    objCustomerVoucherDetails.total = ds.Rows[i]["total"].ToString();
-                    objCustomerVoucherDetails.company_id = ds.Rows[i]["company_id"].ToString();
-                    objCustomerVoucherDetails.validity = ds.Rows[i]["validity"].ToString();
-                    objCustomerVoucherDetails.brandId = ds.Rows[i]["brandId"].ToString();
-                    objCustomerVoucherDetails.denomination = ds.Rows[i]["denomination"].ToString();
-                    objCustomerVoucherDetails.authentication_type = ds.Rows[i]["authentication_type"].ToString();
-                    objCustomerVoucherDetails.start_date = ((DateTime)ds.Rows[i]["start_date"]).Day.ToString("00") + "/" + ((DateTime)ds.Rows[i]["start_date"]).Month.ToString("d2") + "/" + ((DateTime)ds.Rows[i]["start_date"]).Year.ToString();
-                    objCustomerVoucherDetails.issuance_date = ((DateTime)ds.Rows[i]["issuance_date"]).Day.ToString("00") + "/" + ((DateTime)ds.Rows[i]["issuance_date"]).Month.ToString("d2") + "/" + ((DateTime)ds.Rows[i]["issuance_date"]).Year.ToString();
-                    objCustomerVoucherDetails.product_id = ds.Rows[i]["product_id"].ToString();
-                    objCustomerVoucherDetails.mobile_number = ds.Rows[i]["mobile_number"].ToString();
-                    objCustomerVoucherDetails.email = ds.Rows[i]["email"].ToString();
-                    objCustomerVoucherDetails.ItemName = ds.Rows[i]["ItemName"].ToString();
+                    objCustomerVoucherDetails.brand_name = orderDetails.Rows[i]["brand_name"].ToString();
+                    objCustomerVoucherDetails.type = orderDetails.Rows[i]["type"].ToString();
+                    objCustomerVoucherDetails.category = orderDetails.Rows[i]["category"].ToString();
+                    objCustomerVoucherDetails.quantity = orderDetails.Rows[i]["quantity"].ToString();
+                    objCustomerVoucherDetails.payment_status = orderDetails.Rows[i]["payment_status"].ToString();
+                    objCustomerVoucherDetails.created_by = orderDetails.Rows[i]["created_by"].ToString();
+                    objCustomerVoucherDetails.STATUS = orderDetails.Rows[i]["STATUS"].ToString();
+                    objCustomerVoucherDetails.action = orderDetails.Rows[i]["action"].ToString();
+                    objCustomerVoucherDetails.user_name = orderDetails.Rows[i]["user_name"].ToString();
+                    objCustomerVoucherDetails.created_by_name = orderDetails.Rows[i]["created_by_name"].ToString();
+                    objCustomerVoucherDetails.voucher_type = orderDetails.Rows[i]["voucher_type"].ToString();
+                    objCustomerVoucherDetails.payment_received = orderDetails.Rows[i]["payment_received"].ToString();
+                    objCustomerVoucherDetails.source = orderDetails.Rows[i]["source"].ToString();
+                    objCustomerVoucherDetails.source_id = orderDetails.Rows[i]["source_id"].ToString();
+                    objCustomerVoucherDetails.company_name = orderDetails.Rows[i]["company_name"].ToString();
+                    objCustomerVoucherDetails.kart_type = orderDetails.Rows[i]["kart_type"].ToString();
+                    objCustomerVoucherDetails.discount = orderDetails.Rows[i]["discount"].ToString();
+                    objCustomerVoucherDetails.issuance_fee = orderDetails.Rows[i]["issuance_fee"].ToString();
+                    objCustomerVoucherDetails.total = orderDetails.Rows[i]["total"].ToString();
+                    objCustomerVoucherDetails.company_id = orderDetails.Rows[i]["company_id"].ToString();
+                    objCustomerVoucherDetails.validity = orderDetails.Rows[i]["validity"].ToString();
+                    objCustomerVoucherDetails.brandId = orderDetails.Rows[i]["brandId"].ToString();
+                    objCustomerVoucherDetails.denomination = orderDetails.Rows[i]["denomination"].ToString();
+                    objCustomerVoucherDetails.authentication_type = orderDetails.Rows[i]["authentication_type"].ToString();
+                    objCustomerVoucherDetails.start_date = ((DateTime)orderDetails.Rows[i]["start_date"]).Day.ToString("00") + "/" + ((DateTime)orderDetails.Rows[i]["start_date"]).Month.ToString("d2") + "/" + ((DateTime)orderDetails.Rows[i]["start_date"]).Year.ToString();
+                    objCustomerVoucherDetails.issuance_date = ((DateTime)orderDetails.Rows[i]["issuance_date"]).Day.ToString("00") + "/" + ((DateTime)orderDetails.Rows[i]["issuance_date"]).Month.ToString("d2") + "/" + ((DateTime)orderDetails.Rows[i]["issuance_date"]).Year.ToString();
+                    objCustomerVoucherDetails.product_id = orderDetails.Rows[i]["product_id"].ToString();
+                    objCustomerVoucherDetails.mobile_number = orderDetails.Rows[i]["mobile_number"].ToString();
+                    objCustomerVoucherDetails.email = orderDetails.Rows[i]["email"].ToString();
+                    objCustomerVoucherDetails.ItemName = orderDetails.Rows[i]["ItemName"].ToString();
                     jsondata = JsonConvert.SerializeObject(objCustomerVoucherDetails);
-                    string Data = jsondata;
                     try
                     {
                         System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                         using (HttpClient client = new HttpClient())
                         {
-                            var request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
+                            var request = new HttpRequestMessage(HttpMethod.Post, VoucherApiUrl + "get_token");
                             request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
                             {
                                 { TokenUserName, TokenPassword },
@@ -127,24 +122,23 @@ namespace WebService.Controllers
                             request.Headers.Add("Accept", "application/json");
                             var response = await client.SendAsync(request);
                             response.EnsureSuccessStatusCode();
-                            string bearerToken = await response.Content.ReadAsStringAsync();
-                            dynamic bearerTokenresult = JsonConvert.DeserializeObject(bearerToken);
-                            string bearerTokendata = bearerTokenresult.token;
-                            char charToRemove = '{';
-                            char charToRemove2 = '}';
-                            string bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
-                            string bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
+                            string tokenResponseJson = await response.Content.ReadAsStringAsync();
+                            dynamic tokenResponse = JsonConvert.DeserializeObject(tokenResponseJson);
+                            string rawToken = tokenResponse.token;
+                            char openBrace = '{';
+                            char closeBrace = '}';
+                            string tokenWithoutOpenBrace = rawToken.Replace(openBrace.ToString(), "");
+                            string token = tokenWithoutOpenBrace.Replace(closeBrace.ToString(), "");
                             using (HttpClient client2 = new HttpClient())
                             {
                                 client2.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json");
-                                client2.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", bearerReplace2);
-                                var content = new StringContent(Data, Encoding.UTF8, "application/json");
-                                response = await client2.PostAsync(VocuherApiUrl + "voucher_request", content);
-                                var responses = response;
-                                string responseBody = await responses.Content.ReadAsStringAsync();
-                                if (responses.IsSuccessStatusCode)
+                                client2.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", token);
+                                var content = new StringContent(jsondata, Encoding.UTF8, "application/json");
+                                response = await client2.PostAsync(VoucherApiUrl + "voucher_request", content);
+                                string responseBody = await response.Content.ReadAsStringAsync();
+                                if (response.IsSuccessStatusCode)
                                 {
-                                    new Categories().InsertOrderResponse(OrderId, responseBody, Data);
+                                    new Categories().InsertOrderResponse(OrderId, responseBody, jsondata);
                                 }
                             }
                         }
@@ -161,7 +155,6 @@ namespace WebService.Controllers
         [Route("api/{language_id}/Categories/InsertGiftingDetails")]
         public string InsertGiftingDetails(GiftingRequest ObjGiftingRequest)
         {
-            string result = string.Empty;
             try
             {
                 new Categories().InsertGiftingDetails(ObjGiftingRequest);
@@ -170,7 +163,7 @@ namespace WebService.Controllers
             {
                 throw ex;
             }
-            return result;
+            return string.Empty;
         }
 
 

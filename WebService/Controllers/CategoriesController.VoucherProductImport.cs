@@ -20,11 +20,11 @@ namespace WebService.Controllers
         [Route("api/{language_id}/Categories/GetProductList")]
         public async Task GetProductList()
         {
-            int Randomprice = 1;
+            int defaultPrice = 1;
 
             using (HttpClient client = new HttpClient())
             {
-                var request = new HttpRequestMessage(HttpMethod.Post, VocuherApiUrl + "get_token");
+                var request = new HttpRequestMessage(HttpMethod.Post, VoucherApiUrl + "get_token");
                 request.Content = new FormUrlEncodedContent(new Dictionary<string, string>
                  {
                      { TokenUserName, TokenPassword }
@@ -32,26 +32,25 @@ namespace WebService.Controllers
                 request.Headers.Add("Accept", "application/json");
                 HttpResponseMessage response = await client.SendAsync(request);
                 response.EnsureSuccessStatusCode();
-                string bearerToken = await response.Content.ReadAsStringAsync();
+                string tokenResponseJson = await response.Content.ReadAsStringAsync();
                 // Parse JSON response
-                dynamic bearerTokenresult = JsonConvert.DeserializeObject(bearerToken);
+                dynamic tokenResponse = JsonConvert.DeserializeObject(tokenResponseJson);
 
-                string bearerTokendata = bearerTokenresult.token;
-                char charToRemove = '{';
-                char charToRemove2 = '}';
-                var bearerReplace1 = bearerTokendata.Replace(charToRemove.ToString(), "");
-                var bearerReplace2 = bearerReplace1.Replace(charToRemove2.ToString(), "");
+                string rawToken = tokenResponse.token;
+                char openBrace = '{';
+                char closeBrace = '}';
+                var tokenWithoutOpenBrace = rawToken.Replace(openBrace.ToString(), "");
+                var token = tokenWithoutOpenBrace.Replace(closeBrace.ToString(), "");
 
-                var Categoryurl = VocuherApiUrl + "get_product_list";
+                var productListUrl = VoucherApiUrl + "get_product_list";
                 using (HttpClient client1 = new HttpClient())
                 {
-                    var request2 = new HttpRequestMessage(HttpMethod.Get, Categoryurl);
-                    request2.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", bearerReplace2);
+                    var request2 = new HttpRequestMessage(HttpMethod.Get, productListUrl);
+                    request2.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
                     response = await client1.SendAsync(request2);
                     response.EnsureSuccessStatusCode();
-                    string ss = await response.Content.ReadAsStringAsync();
                     // Parse JSON response
-                    string jsonData = ss;
+                    string jsonData = await response.Content.ReadAsStringAsync();
                     dynamic result = JsonConvert.DeserializeObject(jsonData);
                     // Accessing the data
                     dynamic data = result.data;
@@ -141,8 +140,8 @@ namespace WebService.Controllers
                                     productDetails.CurrencyID = GetIdforValues("INR", "C", 1160);
                                     productDetails.PrintPricesCurrencyID = GetIdforValues("INR", "C", 1160);
                                     productDetails.VisibleDate = Convert.ToDateTime("2023-11-11");
-                                    productDetails.DiscontinuedDate = Convert.ToDateTime("2023-11-11"); ;
-                                    productDetails.UpdateReminderDate = Convert.ToDateTime("2023-11-11"); ;
+                                    productDetails.DiscontinuedDate = Convert.ToDateTime("2023-11-11");
+                                    productDetails.UpdateReminderDate = Convert.ToDateTime("2023-11-11");
                                     productDetails.AllowOrderSketch = false;
                                     productDetails.SketchPrice = null;
                                     productDetails.AllowOrderSampleWithoutLogo = false;
@@ -159,10 +158,10 @@ namespace WebService.Controllers
                                     productDetails.NextShipmentDate = null;
                                     productDetails.NextShipmentStockBalance = null;
                                     productDetails.ProductNewEndDate = Convert.ToDateTime("2023-11-11");
-                                    productDetails.ProductFeaturedEndDate = Convert.ToDateTime("2023-11-11"); ;
+                                    productDetails.ProductFeaturedEndDate = Convert.ToDateTime("2023-11-11");
                                     productDetails.ProductHotDealEndDate = null;
-                                    productDetails.ProductDiscountEndDate = Convert.ToDateTime("2023-11-11"); ;
-                                    productDetails.ProductDiscountPercentage = Convert.ToInt32(10);
+                                    productDetails.ProductDiscountEndDate = Convert.ToDateTime("2023-11-11");
+                                    productDetails.ProductDiscountPercentage = 10;
                                     productDetails.ChristmasGiftEndDate = null;
                                     productDetails.ExpressDeliveryEndDate = null;
                                     productDetails.NewsEndDate = null;
@@ -185,18 +184,18 @@ namespace WebService.Controllers
                                     }
                                     else
                                     {
-                                        productDetails.MRP = Randomprice;
+                                        productDetails.MRP = defaultPrice;
                                     }
                                     productDetails.ProductsCategoryID = "1";
                                     productDetails.CreatedByCustomerID = 0;
                                     productDetails.ProductBulkUploadID = 1;
-                                    List<Translation> ret = new List<Translation>();
-                                    List<ProductPrice> ret1 = new List<ProductPrice>();
-                                    List<ProductPrintPrice> ret2 = new List<ProductPrintPrice>();
-                                    List<Customer_Product> ret3 = new List<Customer_Product>();
-                                    List<Product_Category> ret4 = new List<Product_Category>();
+                                    List<Translation> translations = new List<Translation>();
+                                    List<ProductPrice> productPrices = new List<ProductPrice>();
+                                    List<ProductPrintPrice> productPrintPrices = new List<ProductPrintPrice>();
+                                    List<Customer_Product> productCustomers = new List<Customer_Product>();
+                                    List<Product_Category> productCategories = new List<Product_Category>();
 
-                                    ret.Add(new Translation()
+                                    translations.Add(new Translation()
                                     {
                                         TranslationID = 1,
                                         LanguageID = 1,
@@ -206,7 +205,7 @@ namespace WebService.Controllers
                                         Action = ActionOptions.update,
                                         PropertyValue = item.name,
                                     });
-                                    ret.Add(new Translation()
+                                    translations.Add(new Translation()
                                     {
                                         TranslationID = 1,
                                         LanguageID = 1,
@@ -216,7 +215,7 @@ namespace WebService.Controllers
                                         Action = ActionOptions.update,
                                         PropertyValue = item.name,
                                     });
-                                    ret.Add(new Translation()
+                                    translations.Add(new Translation()
                                     {
                                         TranslationID = 1,
                                         LanguageID = 1,
@@ -226,7 +225,7 @@ namespace WebService.Controllers
                                         Action = ActionOptions.update,
                                         PropertyValue = item.description,
                                     });
-                                    ret.Add(new Translation()
+                                    translations.Add(new Translation()
                                     {
                                         TranslationID = 1,
                                         LanguageID = 1,
@@ -236,7 +235,7 @@ namespace WebService.Controllers
                                         Action = ActionOptions.update,
                                         PropertyValue = "India",
                                     });
-                                    ret.Add(new Translation()
+                                    translations.Add(new Translation()
                                     {
                                         TranslationID = 1,
                                         LanguageID = 1,
@@ -246,7 +245,7 @@ namespace WebService.Controllers
                                         Action = ActionOptions.update,
                                         PropertyValue = item.description,
                                     });
-                                    ret.Add(new Translation()
+                                    translations.Add(new Translation()
                                     {
                                         TranslationID = 1,
                                         LanguageID = 1,
@@ -256,7 +255,7 @@ namespace WebService.Controllers
                                         Action = ActionOptions.update,
                                         PropertyValue = "Clothing",
                                     });
-                                    ret.Add(new Translation()
+                                    translations.Add(new Translation()
                                     {
                                         TranslationID = 1,
                                         LanguageID = 1,
@@ -266,7 +265,7 @@ namespace WebService.Controllers
                                         Action = ActionOptions.update,
                                         PropertyValue = "Clothing",
                                     });
-                                    ret.Add(new Translation()
+                                    translations.Add(new Translation()
                                     {
                                         TranslationID = 1,
                                         LanguageID = 1,
@@ -276,7 +275,7 @@ namespace WebService.Controllers
                                         Action = ActionOptions.update,
                                         PropertyValue = item.parent_brandName,
                                     });
-                                    ret.Add(new Translation()
+                                    translations.Add(new Translation()
                                     {
                                         TranslationID = 1,
                                         LanguageID = 1,
@@ -286,42 +285,41 @@ namespace WebService.Controllers
                                         Action = ActionOptions.update,
                                         PropertyValue = ProductIDManual,
                                     });
-                                    productDetails.Translations = ret;
+                                    productDetails.Translations = translations;
 
 
 
-                                    ret1.Add(new ProductPrice()
+                                    productPrices.Add(new ProductPrice()
                                     {
                                         MinimumQuantity = 0,
                                         MaximumQuantity = int.MaxValue,
                                         Price = productDetails.MRP,
                                         isFixedPrice = false,
-                                        ProductPrintPrices = ret2,
+                                        ProductPrintPrices = productPrintPrices,
                                         Action = ActionOptions.update,
                                     });
-                                    productDetails.ProductPrices = ret1;
+                                    productDetails.ProductPrices = productPrices;
 
-                                    ret3.Add(new Customer_Product()
+                                    productCustomers.Add(new Customer_Product()
                                     {
 
                                         CustomerID = 1160,
                                         Action = ActionOptions.update,
 
                                     });
-                                    productDetails.ProductCustomers = ret3;
+                                    productDetails.ProductCustomers = productCustomers;
 
-                                    ret4.Add(new Product_Category()
+                                    productCategories.Add(new Product_Category()
                                     {
                                         CustomerID = 1160,
                                         CategoryID = GetIdforValues("Celebrations", "CI", 1160),
                                         Action = ActionOptions.update,
                                     });
-                                    productDetails.ProductCategories = ret4;
+                                    productDetails.ProductCategories = productCategories;
                                     productDetails.ImageName = "camping.png";
                                     #region
                                     string destinationImagePath = ConfigurationManager.AppSettings["FilesPhysicalPath40"] + "ProductImages\\";
                                     string ProductImagesFolder = destinationImagePath + productDetails.SupplierID + "\\" + productDetails.ProductIdManual + "\\";
-                                    string ImageFileFolderPath = string.Empty;
 
                                     if (!Directory.Exists(destinationImagePath))
                                     {

@@ -12,7 +12,7 @@ namespace WebService.Controllers
 {
     public partial class CategoriesController : BaseController<Category>
     {
-        private string VocuherApiUrl = ConfigurationManager.AppSettings["VocuherApiUrl"].ToString();
+        private string VoucherApiUrl = ConfigurationManager.AppSettings["VocuherApiUrl"].ToString();
         private string TokenUserName = ConfigurationManager.AppSettings["TokenUserName"].ToString();
         private string TokenPassword = ConfigurationManager.AppSettings["TokenPassword"].ToString();
 
@@ -22,14 +22,11 @@ namespace WebService.Controllers
         /// <param name="Name">Name of data to fetch.</param>
         private static int GetIdforValues(string Name, string Key, int CustomerId)
         {
-            int ReturnValue = 0;
-            ReturnValue = new Products().GetIdforValues(Name, Key, CustomerId);
-            return ReturnValue;
+            return new Products().GetIdforValues(Name, Key, CustomerId);
         }
         private static string GetCodeforValues(string Name, string Key)
         {
-            string ReturnValue = "IN";
-            return ReturnValue;
+            return "IN";
         }
     }
 }

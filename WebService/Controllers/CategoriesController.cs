@@ -373,13 +373,13 @@ namespace WebService.Controllers
         /// <returns></returns>
         public int? CreateCategory(Category category)
         {
-            System.Web.Http.ModelBinding.ModelStateDictionary ms;
+            System.Web.Http.ModelBinding.ModelStateDictionary modelState;
             // Validation runs before any write. On failure the errors are logged at Warn and
             // returned as a 400 with the model state.
-            if (!isCategoryValid(category, out ms))
+            if (!isCategoryValid(category, out modelState))
             {
-                CommonUtils.Log4NetWriteRequestLog(HttpContext.Current.Request.HttpMethod, HttpContext.Current.Request.Path, HttpContext.Current.Request.Url.ToString(), ms, log4net.Core.Level.Warn);
-                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ms));
+                CommonUtils.Log4NetWriteRequestLog(HttpContext.Current.Request.HttpMethod, HttpContext.Current.Request.Path, HttpContext.Current.Request.Url.ToString(), modelState, log4net.Core.Level.Warn);
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.BadRequest, modelState));
             }
             return new DataLayer.Categories().createCategory(category);
         }
@@ -406,13 +406,13 @@ namespace WebService.Controllers
         [HttpPost, Route("api/{language_id}/categories/{id}")]
         public bool UpdateCategory(int id, Category category)
         {
-            System.Web.Http.ModelBinding.ModelStateDictionary ms;
+            System.Web.Http.ModelBinding.ModelStateDictionary modelState;
             // Same validation as CreateCategory. The id comes from the route, and the body is not
             // checked against it here.
-            if (!isCategoryValid(category, out ms))
+            if (!isCategoryValid(category, out modelState))
             {
-                CommonUtils.Log4NetWriteRequestLog(HttpContext.Current.Request.HttpMethod, HttpContext.Current.Request.Path, HttpContext.Current.Request.Url.ToString(), ms, log4net.Core.Level.Warn);
-                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ms));
+                CommonUtils.Log4NetWriteRequestLog(HttpContext.Current.Request.HttpMethod, HttpContext.Current.Request.Path, HttpContext.Current.Request.Url.ToString(), modelState, log4net.Core.Level.Warn);
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.BadRequest, modelState));
             }
             return new DataLayer.Categories().updateCategory(category, id);
         }
@@ -496,26 +496,26 @@ namespace WebService.Controllers
         }
 
         /// <summary>
-        /// Collects errors into ms and returns false when there is at least one. Translations must
+        /// Collects errors into modelState and returns false when there is at least one. Translations must
         /// be present and non-empty before the English name is checked.
         /// </summary>
-        private bool isCategoryValid(Category category, out System.Web.Http.ModelBinding.ModelStateDictionary ms)
+        private bool isCategoryValid(Category category, out System.Web.Http.ModelBinding.ModelStateDictionary modelState)
         {
             bool result = true;
-            ms = new System.Web.Http.ModelBinding.ModelStateDictionary();
+            modelState = new System.Web.Http.ModelBinding.ModelStateDictionary();
             if (category?.Translations == null || category.Translations.Count == 0)
-                ms.AddModelError("category.Translations", "Category translations are required.");
+                modelState.AddModelError("category.Translations", "Category translations are required.");
             else
             {
                 // Only an English entry (LanguageCode exactly "en") that names CategoryName and
                 // has a blank value is rejected. A translation list with no English entry at all
                 // passes this check.
                 if (category.Translations.Count(x => x.PropertyName == "CategoryName" && x.LanguageCode == "en" && string.IsNullOrWhiteSpace(x.PropertyValue)) > 0)
-                    ms.AddModelError("category.Translations.CategoryName", "The CategoryName field is required for English language.");
+                    modelState.AddModelError("category.Translations.CategoryName", "The CategoryName field is required for English language.");
             }
 
-            // Valid exactly when no error was added, so any new check only needs to add to ms.
-            if (ms.Count > 0) result = false;
+            // Valid exactly when no error was added, so any new check only needs to add to modelState.
+            if (modelState.Count > 0) result = false;
             return result;
         }
 

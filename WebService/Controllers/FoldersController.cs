@@ -20,11 +20,11 @@ namespace WebService.Controllers
         {
             var languageID = RequestContext.RouteData.Values["language_id"] as string;
 
-            int customerID;
-            int? tmpCustomerID = null;
-            if (HttpContext.Current.Request.QueryString["customerID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["customerID"].ToString(), out customerID))
+            int outValueCustomerID;
+            int? customerID = null;
+            if (HttpContext.Current.Request.QueryString["customerID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["customerID"].ToString(), out outValueCustomerID))
             {
-                tmpCustomerID = customerID;
+                customerID = outValueCustomerID;
             }
 
             string foldersType = "";
@@ -33,14 +33,14 @@ namespace WebService.Controllers
                 foldersType = HttpContext.Current.Request.QueryString["foldersType"].ToString();
             }
 
-            int currencyID;
-            int? tmpCurrencyID = null;
-            if (HttpContext.Current.Request.QueryString["currencyID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["currencyID"].ToString(), out currencyID))
+            int outValueCurrencyID;
+            int? currencyID = null;
+            if (HttpContext.Current.Request.QueryString["currencyID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["currencyID"].ToString(), out outValueCurrencyID))
             {
-                tmpCurrencyID = currencyID;
+                currencyID = outValueCurrencyID;
             }
             
-            var folders = new DataLayer.Folders().getFolders(languageID, user_id, false, tmpCurrencyID, tmpCustomerID, foldersType);
+            var folders = new DataLayer.Folders().getFolders(languageID, user_id, false, currencyID, customerID, foldersType);
             if (folders.Count == 0)
             {
                 return new List<Folder>();
@@ -84,11 +84,11 @@ namespace WebService.Controllers
                 pageIndex = 1;
             }
 
-            int customerID;
-            int? tmpCustomerID = null;
-            if (HttpContext.Current.Request.QueryString["customerID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["customerID"].ToString(), out customerID))
+            int outValueCustomerID;
+            int? customerID = null;
+            if (HttpContext.Current.Request.QueryString["customerID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["customerID"].ToString(), out outValueCustomerID))
             {
-                tmpCustomerID = customerID;
+                customerID = outValueCustomerID;
             }
 
             string foldersType = "";
@@ -97,26 +97,26 @@ namespace WebService.Controllers
                 foldersType = HttpContext.Current.Request.QueryString["foldersType"].ToString();
             }
 
-            int currencyID;
-            int? tmpCurrencyID = null;
-            if (HttpContext.Current.Request.QueryString["currencyID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["currencyID"].ToString(), out currencyID))
+            int outValueCurrencyID;
+            int? currencyID = null;
+            if (HttpContext.Current.Request.QueryString["currencyID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["currencyID"].ToString(), out outValueCurrencyID))
             {
-                tmpCurrencyID = currencyID;
+                currencyID = outValueCurrencyID;
             }
             
-            int sortBy;
-            int? tmpSortBy = null;
-            if (HttpContext.Current.Request.QueryString["sortBy"] != null && int.TryParse(HttpContext.Current.Request.QueryString["sortBy"].ToString(), out sortBy))
+            int outValueSortBy;
+            int? sortBy = null;
+            if (HttpContext.Current.Request.QueryString["sortBy"] != null && int.TryParse(HttpContext.Current.Request.QueryString["sortBy"].ToString(), out outValueSortBy))
             {
-                tmpSortBy = sortBy;
+                sortBy = outValueSortBy;
             }
-            int colorId;
-            int? tmpColorId = null;
-            if (HttpContext.Current.Request.QueryString["colorID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["colorID"].ToString(), out colorId))
+            int outValueColorId;
+            int? colorId = null;
+            if (HttpContext.Current.Request.QueryString["colorID"] != null && int.TryParse(HttpContext.Current.Request.QueryString["colorID"].ToString(), out outValueColorId))
             {
-                tmpColorId = colorId;
+                colorId = outValueColorId;
             }
-            var folder = new DataLayer.Folders().getFolder(id, pageSize, pageIndex, languageID, tmpCurrencyID, tmpCustomerID, foldersType, filterBatchProducts, tmpSortBy, tmpColorId);
+            var folder = new DataLayer.Folders().getFolder(id, pageSize, pageIndex, languageID, currencyID, customerID, foldersType, filterBatchProducts, sortBy, colorId);
             if (folder == null)
             {
                 CommonUtils.Log4NetWriteErrorLog(HttpContext.Current.Request.HttpMethod, HttpContext.Current.Request.Path, HttpContext.Current.Request.Url.ToString(), "Folder not found.", HttpStatusCode.NotFound);
