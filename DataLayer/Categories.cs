@@ -691,7 +691,7 @@ namespace DataLayer
             }
             catch (Exception e)
             {
-                resultMessage = (e.Message);
+                resultMessage = e.Message;
             }
             finally
             {

@@ -254,7 +254,7 @@ namespace DataLayer
             }
             catch (Exception e)
             {
-                resultMessage = (e.Message);
+                resultMessage = e.Message;
             }
             finally
             {
